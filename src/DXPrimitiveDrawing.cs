@@ -271,17 +271,6 @@ namespace torneTec.Visualization.Instruments.XChart
     }
 
     /// <summary>
-    /// Field order must match the position, colour and texture declaration set by
-    /// SetVertexDeclarationPositionColorTexture.
-    /// </summary>
-    internal struct TextureColorVertex
-    {
-        public float X, Y, Z;
-        public int Color;
-        public float U, V;
-    }
-
-    /// <summary>
     /// Structure for a vertex with a position and a color value.
     /// </summary>
     public struct ColoredVertex

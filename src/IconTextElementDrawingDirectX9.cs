@@ -8,7 +8,7 @@ namespace torneTec.Visualization.Instruments.XChart
 	/// </summary>
 	public class IconTextElementDrawingDirectX9 : DrawingDirectX9
 	{
-		Font m_TextFont;
+		SlimDX.Direct3D9.Font m_TextFont;
 		Texture m_IconTexture;
 		int m_VertexBufferSizeIcon;
 		int m_VertexBufferSizeBorder;

@@ -1,0 +1,12 @@
+namespace torneTec.Visualization.Instruments.XChart
+{
+    /// <summary>
+    /// Horizontal alignment of a text in its box.
+    /// </summary>
+    public enum AlignmentHorizontal
+    {
+        Left,
+        Center,
+        Right
+    }
+}
