@@ -130,12 +130,12 @@ namespace torneTec.Visualization.Instruments.XChart
 
 		public override void Dispose()
 		{
-            base.Dispose();
-
+			// The base clears DirectXAccess, so the font and icon are released before it.
 			if (this.DirectXAccess != null)
 			{
                 if (m_TextFont != null && this.DirectXAccess != null)
                 {
+                    this.DirectXAccess.FontManager.OnFontChanged -= new OnDirectXFontChangedDelegate(FontManager_OnFontChanged);
                     this.DirectXAccess.FontManager.UnregisterFont(m_TextFont);
                     m_TextFont = null;
                 }
@@ -146,6 +146,7 @@ namespace torneTec.Visualization.Instruments.XChart
 					m_IconTexture = null;
 				}
 			}
+            base.Dispose();
 		}
 
 		/// <summary>
@@ -180,8 +181,10 @@ namespace torneTec.Visualization.Instruments.XChart
 						m_VertexBufferSizeIcon = 4;
 						m_VertexBufferSizeBorder = 5;
 
-						this.ResizeVertexBufferPositionColorTexture();
+						// The coloured buffer grows first, because resizing the textured one renders
+						// the border into it.
 						this.ResizeVertexBufferPositionColor();
+						this.ResizeVertexBufferPositionColorTexture();
 					}
 				}
 			}

@@ -54,25 +54,30 @@ namespace torneTec.Visualization.Instruments.XChart
       Sprite fontSprite = DirectXAccess.FontSprite;
       Rectangle textRect = Utils.AddInflate(textElement.Position, -textElement.Margin);
 
-      // Each matching case replaces the whole value instead of OR-ing a flag, so the vertical
-      // switch overwrites the horizontal one and WordBreak is dropped.
-      DrawTextFormat textOptions = DrawTextFormat.Center | DrawTextFormat.VerticalCenter | DrawTextFormat.WordBreak;
+      // One horizontal and one vertical flag are OR-ed to WordBreak.
+      DrawTextFormat textOptions = DrawTextFormat.WordBreak;
       switch (textElement.TextAlignmentHorizontal)
       {
         case AlignmentHorizontal.Left:
-          textOptions = DrawTextFormat.Left;
+          textOptions |= DrawTextFormat.Left;
           break;
         case AlignmentHorizontal.Right:
-          textOptions = DrawTextFormat.Right;
+          textOptions |= DrawTextFormat.Right;
+          break;
+        case AlignmentHorizontal.Center:
+          textOptions |= DrawTextFormat.Center;
           break;
       }
       switch (textElement.TextAlignmentVertical)
       {
         case AlignmentVertical.Bottom:
-          textOptions = DrawTextFormat.Bottom;
+          textOptions |= DrawTextFormat.Bottom;
           break;
         case AlignmentVertical.Top:
-          textOptions = DrawTextFormat.Top;
+          textOptions |= DrawTextFormat.Top;
+          break;
+        case AlignmentVertical.Center:
+          textOptions |= DrawTextFormat.VerticalCenter;
           break;
       }
       // Text goes through the shared sprite, which must be started before and ended after the draw
@@ -84,11 +89,13 @@ namespace torneTec.Visualization.Instruments.XChart
 
     public override void Dispose()
     {
-      base.Dispose();
+      // The base clears DirectXAccess, so the font is released before it.
       if (m_TextFont != null && DirectXAccess != null)
       {
+        DirectXAccess.FontManager.OnFontChanged -= new OnDirectXFontChangedDelegate(FontManager_OnFontChanged);
         DirectXAccess.FontManager.UnregisterFont(m_TextFont);
       }
+      base.Dispose();
     }
   }
 }

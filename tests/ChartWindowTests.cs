@@ -13,12 +13,66 @@ namespace XChart.Tests
         {
             using (TestChart chart = new TestChart())
             {
-                TextElement title = chart.Add(new TextElement { Text = "Title" }, new Rectangle(10, 10, 100, 20));
+                chart.Add(new TextElement { Text = "Title" }, new Rectangle(10, 10, 100, 20));
+                chart.Add(new TextElement { Text = "Far" }, new Rectangle(300, 200, 50, 20));
                 Device device = chart.Draw();
 
                 Assert.Single(device.Clears);
-                Assert.Equal("Title", device.Strings.Single().Text);
+                Assert.Equal(new[] { "Title", "Far" }, device.Strings.Select(s => s.Text));
                 Assert.Equal(Rectangle.Empty, device.Presents.Single().SourceRectangle);
+
+                // A partial draw draws the elements meeting the rectangle and presents only it.
+                device.ClearRecords();
+                Rectangle part = new Rectangle(0, 0, 50, 50);
+                chart.Chart.DrawImmediately(part, UpdateReason.Draw_Invalide, true, false);
+                Assert.Equal("Title", device.Strings.Single().Text);
+                Assert.Equal(part, device.Presents.Single().SourceRectangle);
+                Assert.Equal(part, device.Presents.Single().DestinationRectangle);
+            }
+        }
+
+        [Fact]
+        public void ResizeAndProjectionFollowTheWindow()
+        {
+            using (TestChart chart = new TestChart(400, 300))
+            {
+                chart.Chart.Size = new Size(200, 100);
+                Device device = chart.Draw();
+                SwapChain swapChain = device.Presents.Single().SwapChain;
+                Assert.Equal(200, swapChain.GetBackBuffer(0).Description.Width);
+                Assert.Equal(100, swapChain.GetBackBuffer(0).Description.Height);
+                // Orthogonal: one unit a pixel.
+                Assert.Equal(2f / 200, device.GetTransform(TransformState.Projection).M11, 5);
+                Assert.Equal(0f, device.GetTransform(TransformState.Projection).M34);
+
+                chart.Chart.DirectXAccess.UseOrthogonalProjection = false;
+                chart.Draw();
+                Assert.Equal(1f, device.GetTransform(TransformState.Projection).M34);
+
+                chart.Chart.DirectXAccess.MultiSampleEnabled = true;
+                Assert.True(device.GetRenderState<bool>(RenderState.MultisampleAntialias));
+                chart.Chart.DirectXAccess.MultiSampleEnabled = false;
+                Assert.False(device.GetRenderState<bool>(RenderState.MultisampleAntialias));
+            }
+        }
+
+        [Fact]
+        public void ChartsShareTheDeviceUntilTheLastIsDisposed()
+        {
+            TestChart first = new TestChart();
+            using (TestChart second = new TestChart())
+            {
+                Assert.Same(first.Device, second.Device);
+                Device device = first.Device;
+                first.Dispose();
+
+                second.Add(new TextElement { Text = "Still" }, new Rectangle(0, 0, 50, 20));
+                Assert.Same(device, second.Draw());
+                Assert.Equal("Still", device.Strings.Single().Text);
+                SwapChain swapChain = device.Presents.Single().SwapChain;
+                second.Dispose();
+                Assert.Null(second.Chart.DirectXAccess.Device);
+                Assert.True(swapChain.IsDisposed);
             }
         }
     }

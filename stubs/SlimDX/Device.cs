@@ -303,7 +303,7 @@ namespace SlimDX.Direct3D9
         private void AddDraw(PrimitiveType primitiveType, int startVertex, int primitiveCount, byte[] bytes, int stride)
         {
             m_Draws.Add(new DrawRecord(primitiveType, startVertex, primitiveCount, bytes, stride, GetTexture(0),
-                GetTransform(TransformState.World), VertexFormat, VertexDeclaration));
+                GetTransform(TransformState.World), VertexFormat, VertexDeclaration, new Dictionary<RenderState, object>(m_RenderStates)));
         }
 
         private static int VertexCount(PrimitiveType primitiveType, int primitiveCount)
@@ -331,10 +331,13 @@ namespace SlimDX.Direct3D9
     public class DrawRecord
     {
         private readonly byte[] m_VertexBytes;
+        private readonly Dictionary<RenderState, object> m_RenderStates;
 
         internal DrawRecord(PrimitiveType primitiveType, int startVertex, int primitiveCount, byte[] vertexBytes, int stride,
-            Texture texture, Matrix world, VertexFormat vertexFormat, VertexDeclaration vertexDeclaration)
+            Texture texture, Matrix world, VertexFormat vertexFormat, VertexDeclaration vertexDeclaration,
+            Dictionary<RenderState, object> renderStates)
         {
+            m_RenderStates = renderStates;
             PrimitiveType = primitiveType;
             StartVertex = startVertex;
             PrimitiveCount = primitiveCount;
@@ -356,6 +359,13 @@ namespace SlimDX.Direct3D9
         public VertexDeclaration VertexDeclaration { get; }
 
         public byte[] VertexBytes => (byte[])m_VertexBytes.Clone();
+
+        // A render state as it was set when the draw was made.
+        public T GetRenderState<T>(RenderState state) where T : struct
+        {
+            object value;
+            return m_RenderStates.TryGetValue(state, out value) ? (T)value : default(T);
+        }
 
         // The vertices drawn, each read from the start of its stride.
         public T[] Vertices<T>() where T : struct

@@ -1,0 +1,70 @@
+using System.Drawing;
+using System.Linq;
+using SlimDX.Direct3D9;
+using torneTec.Visualization.Instruments.XChart;
+using Xunit;
+
+namespace XChart.Tests
+{
+    public class ContainerTests
+    {
+        [Fact]
+        public void ChildrenAreTranslatedAndClippedToTheirContainers()
+        {
+            using (TestChart chart = new TestChart())
+            {
+                ContainerElement outer = chart.Add(new ContainerElement(), new Rectangle(100, 50, 200, 100));
+                ContainerElement inner = new ContainerElement { Position = new Rectangle(10, 10, 50, 50), ClippingEnabled = true };
+                outer.VisualElements.Add(inner);
+                LayoutManager child = new LayoutManager { Position = new Rectangle(5, 5, 20, 20) };
+                inner.VisualElements.Add(child);
+                child.BaseStyle.BackColor = Color.Red;
+
+                Device device = chart.Draw();
+                DrawRecord childDraw = device.Draws.Last();
+                Assert.Equal(110f, childDraw.World.M41);
+                Assert.Equal(60f, childDraw.World.M42);
+                Assert.True(childDraw.GetRenderState<bool>(RenderState.ScissorTestEnable));
+                Assert.Equal(new Rectangle(110, 60, 50, 50), device.ScissorRect);
+                Assert.False(device.GetRenderState<bool>(RenderState.ScissorTestEnable));
+                Assert.Equal(0f, device.GetTransform(TransformState.World).M41);
+            }
+        }
+
+        [Fact]
+        public void AScrollContainerShowsItsChildrenShiftedByTheView()
+        {
+            using (TestChart chart = new TestChart())
+            {
+                ScrollContainer scroll = chart.Add(new ScrollContainer { ClippingEnabled = true }, new Rectangle(100, 50, 80, 40));
+                LayoutManager child = new LayoutManager { Position = new Rectangle(40, 0, 10, 10) };
+                scroll.VisualElements.Add(child);
+                scroll.ViewRectangle = new Rectangle(40, 0, 80, 40);
+
+                Device device = chart.Draw();
+                Assert.Equal(60f, device.Draws.Last().World.M41);
+                Assert.True(device.Draws.Last().GetRenderState<bool>(RenderState.ScissorTestEnable));
+                Assert.Equal(new Rectangle(100, 50, 80, 40), device.ScissorRect);
+
+                // A partial draw reaches the child through the view: only x 100..110 of the window.
+                device.ClearRecords();
+                chart.Chart.DrawImmediately(new Rectangle(100, 50, 5, 5), UpdateReason.Draw_Invalide, true, false);
+                Assert.Equal(2, device.Draws.Count);
+            }
+        }
+
+        [Fact]
+        public void CursorLinesDrawInvertedAndRestoreTheBlending()
+        {
+            using (TestChart chart = new TestChart())
+            {
+                XAxisLine xLine = chart.Add(new XAxisLine { DrawInvertedBackground = true }, new Rectangle(50, 0, 1, 100));
+                YAxisLine yLine = chart.Add(new YAxisLine { DrawInvertedBackground = true }, new Rectangle(0, 50, 100, 1));
+                Device device = chart.Draw();
+                Assert.All(device.Draws, d => Assert.Equal(Blend.InverseDestinationColor, d.GetRenderState<Blend>(RenderState.SourceBlend)));
+                Assert.Equal(Blend.SourceAlpha, device.GetRenderState<Blend>(RenderState.SourceBlend));
+                Assert.Equal(Blend.InverseSourceAlpha, device.GetRenderState<Blend>(RenderState.DestinationBlend));
+            }
+        }
+    }
+}

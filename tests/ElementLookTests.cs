@@ -1,0 +1,96 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using SlimDX.Direct3D9;
+using torneTec.Visualization.Instruments.XChart;
+using Xunit;
+
+namespace XChart.Tests
+{
+    public class ElementLookTests
+    {
+        /// <summary>
+        /// An image file of the given size, as the chart's default resource callback loads it.
+        /// </summary>
+        internal static string ImageFile(int width, int height)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "xchart-" + width + "x" + height + ".png");
+            using (Bitmap bitmap = new Bitmap(width, height))
+            {
+                bitmap.Save(path, ImageFormat.Png);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void BackgroundHighlightAndBorderAreDrawnOverThePosition()
+        {
+            using (TestChart chart = new TestChart())
+            {
+                LayoutManager element = chart.Add(new LayoutManager(), new Rectangle(10, 20, 30, 40));
+                element.BaseStyle.BackColor = Color.Red;
+                DrawRecord background = chart.Draw().Draws.Single();
+                Assert.Equal(PrimitiveType.TriangleStrip, background.PrimitiveType);
+                ColoredVertex[] corners = background.Vertices<ColoredVertex>();
+                Assert.Equal(new[] { 10f, 10f, 39f, 39f }, corners.Select(v => v.X));
+                Assert.Equal(new[] { 20f, 59f, 20f, 59f }, corners.Select(v => v.Y));
+                Assert.All(corners, v => Assert.Equal(Color.Red.ToArgb(), v.Color));
+
+                element.BaseStyle.HighlightingEnabled = true;
+                element.BaseStyle.BorderDrawingEnabled = true;
+                element.BaseStyle.BorderColor = Color.Blue;
+                DrawRecord[] draws = chart.Draw().Draws.ToArray();
+                Assert.All(draws[0].Vertices<ColoredVertex>(), v => Assert.Equal(Color.Yellow.ToArgb(), v.Color));
+                Assert.Equal(PrimitiveType.LineStrip, draws[1].PrimitiveType);
+                Assert.Equal(4, draws[1].StartVertex);
+                ColoredVertex[] border = draws[1].Vertices<ColoredVertex>();
+                Assert.Equal(5, border.Length);
+                Assert.Equal(border[0], border[4]);
+                Assert.All(border, v => Assert.Equal(Color.Blue.ToArgb(), v.Color));
+            }
+        }
+
+        [Fact]
+        public void ImageIsDrawnTintedAndTransparentUnderTheBackground()
+        {
+            using (TestChart chart = new TestChart())
+            {
+                IconElement icon = chart.Add(new IconElement(), new Rectangle(0, 0, 20, 10));
+                icon.BaseStyle.Image.ImageDrawingEnabled = true;
+                icon.BaseStyle.Image.ResourceIdentifier = ImageFile(8, 4);
+                Assert.Equal(new Size(8, 4), icon.BaseStyle.Image.ImageSize);
+
+                icon.BaseStyle.Image.UseImageColor = true;
+                icon.BaseStyle.Image.ImageColor = Color.Green;
+                icon.BaseStyle.Image.ImageTransparency = 128;
+                DrawRecord[] draws = chart.Draw().Draws.ToArray();
+                Assert.Equal(2, draws.Length);
+                Assert.NotNull(draws[0].Texture);
+                Assert.Null(draws[1].Texture);
+                TextureColorVertex[] quad = draws[0].Vertices<TextureColorVertex>();
+                Assert.Equal(new[] { 0f, 0f, 1f, 1f }, quad.Select(v => v.U));
+                Assert.Equal(new[] { 0f, 1f, 0f, 1f }, quad.Select(v => v.V));
+                Assert.All(quad, v => Assert.Equal(Color.Green.ToArgb(), v.Color));
+                Assert.Equal(128, Color.FromArgb(draws[0].GetRenderState<int>(RenderState.TextureFactor)).A);
+                Assert.Equal((int)TextureOperation.Modulate, chart.Device.GetTextureStageState(0, TextureStage.AlphaOperation));
+            }
+        }
+
+        [Fact]
+        public void AVideoTextureIsDrawnAtOnce()
+        {
+            using (TestChart chart = new TestChart())
+            {
+                IconElement icon = chart.Add(new IconElement(), new Rectangle(0, 0, 20, 10));
+                icon.BaseStyle.Image.ImageDrawingEnabled = true;
+                Texture frame = DXUtils.TextureFromBitmap(chart.Device, new Bitmap(4, 4));
+                chart.Device.ClearRecords();
+
+                ((DrawingDirectX9)icon.Drawing).VideoTexture = frame;
+                Assert.Same(frame, chart.Device.Draws.First().Texture);
+                Assert.Single(chart.Device.Presents);
+            }
+        }
+    }
+}
