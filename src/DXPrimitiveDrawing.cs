@@ -117,10 +117,11 @@ namespace torneTec.Visualization.Instruments.XChart
             int j = 0;
 
             // Horizontal and vertical lines are extended by one pixel at the end so the last pixel
-            // is also drawn; diagonal lines are not extended.
-            if (y1 == y2)
+            // is also drawn; diagonal lines are not extended. The start is already shifted, so it
+            // is compared one pixel up and left of the end (equal values never matched).
+            if (y1 + 1 == y2)
                 i = 1;
-            else if (x1 == x2)
+            else if (x1 + 1 == x2)
                 j = 1;
 
             m_Verts[0].X = x1;
