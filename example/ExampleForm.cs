@@ -5,12 +5,16 @@ using torneTec.Visualization.Instruments.XChart;
 namespace XChartExample
 {
     /// <summary>
-    /// A window with one chart: a title above the plot.
+    /// A window with one chart: a title above the plot, an x axis below it, a y axis left of it and
+    /// a grid over it.
     /// </summary>
     public class ExampleForm : Form
     {
         private ChartControl m_Chart = new ChartControl();
         private TextElement m_Title = new TextElement();
+        private ChartAxis m_XAxis = new ChartAxis();
+        private ChartAxis m_YAxis = new ChartAxis();
+        private ChartGrid m_Grid = new ChartGrid();
 
         public ExampleForm()
         {
@@ -23,6 +27,30 @@ namespace XChartExample
             m_Title.Position = new Rectangle(60, 5, 560, 30);
             m_Title.Text = "Sine wave";
             m_Chart.VisualElements.Add(m_Title);
+
+            // The plot area is (60, 40, 560, 390); the axes lie along its bottom and left edges.
+            Rectangle plot = new Rectangle(60, 40, 560, 390);
+            m_XAxis.Position = new Rectangle(plot.Left, plot.Bottom, plot.Width, 45);
+            m_XAxis.MinValue = 0;
+            m_XAxis.MaxValue = 10;
+            m_XAxis.AxisStyle.AnnotationText = "Time [s]";
+            m_XAxis.AxisStyle.AnnotationRectangle = new RectangleF(0, 25, plot.Width, 18);
+            m_XAxis.AxisStyle.DrawAnnotation = true;
+            m_Chart.VisualElements.Add(m_XAxis);
+
+            m_YAxis.Horizontal = false;
+            m_YAxis.Position = new Rectangle(0, plot.Top, plot.Left, plot.Height);
+            m_YAxis.MinValue = -1.5;
+            m_YAxis.MaxValue = 1.5;
+            m_YAxis.AxisStyle.AnnotationText = "Value";
+            m_YAxis.AxisStyle.AnnotationRectangle = new RectangleF(0, 0, 18, plot.Height);
+            m_YAxis.AxisStyle.DrawAnnotation = true;
+            m_Chart.VisualElements.Add(m_YAxis);
+
+            m_Grid.Position = plot;
+            m_Grid.XAxis = m_XAxis;
+            m_Grid.YAxis = m_YAxis;
+            m_Chart.VisualElements.Add(m_Grid);
         }
 
         public ChartControl Chart

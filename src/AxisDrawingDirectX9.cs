@@ -433,13 +433,14 @@ namespace torneTec.Visualization.Instruments.XChart {
         }
         
 		public override void Dispose() {
-            base.Dispose();
 			if ( m_LabelFont != null && DirectXAccess != null) {
 				DirectXAccess.FontManager.UnregisterFont(m_LabelFont);
 			} 
 			if (m_AnnotationFont != null && DirectXAccess != null) {
 				DirectXAccess.FontManager.UnregisterFont( m_AnnotationFont );
 			}
+            DirectXAccess.FontManager.OnFontChanged -= FontManager_OnFontChanged;
+            base.Dispose();
 
         }
 
