@@ -82,6 +82,24 @@ namespace torneTec.Visualization.Instruments.XChart
         }
 
         /// <summary>
+        /// Releases the drawing's device resources (save) or builds them again.
+        /// </summary>
+        internal virtual void SaveResources(bool save)
+        {
+            if (m_Drawing != null)
+            {
+                if (save)
+                {
+                    m_Drawing.SaveResources();
+                }
+                else
+                {
+                    m_Drawing.RestoreResources();
+                }
+            }
+        }
+
+        /// <summary>
         /// Fills the drawing's resources for the element's position.
         /// </summary>
         public virtual void Render(UpdateReason updateReason)

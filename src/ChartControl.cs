@@ -13,6 +13,7 @@ namespace torneTec.Visualization.Instruments.XChart
         private bool m_DirectXInitialized;
         private VisualElements m_VisualElements;
         private bool m_LayoutLocked;
+        private bool m_ResourcesSaved;
         private ResourceCallbackDelegate m_ResourceCallback = new ResourceCallbackDelegate(LoadImageFile);
 
         public ChartControl()
@@ -78,6 +79,18 @@ namespace torneTec.Visualization.Instruments.XChart
             m_DirectXAccess.Render(m_VisualElements, BackColor, rect, updateReason);
         }
 
+        /// <summary>
+        /// Also lists the rectangle for Render's redraw when advanced invalidation is used.
+        /// </summary>
+        void IChartContainer.Invalidate(Rectangle rect)
+        {
+            if (m_DirectXAccess.UseAdvancedInvalidation)
+            {
+                m_DirectXAccess.InvalidateList.Add(rect);
+            }
+            Invalidate(rect);
+        }
+
         private static Bitmap LoadImageFile(ref string identifier)
         {
             Bitmap bitmap = new Bitmap(identifier);
@@ -96,6 +109,20 @@ namespace torneTec.Visualization.Instruments.XChart
                 }
                 m_DirectXInitialized = true;
                 m_VisualElements.CreateDrawings();
+            }
+        }
+
+        /// <summary>
+        /// Releases the drawings' device resources when the chart is hidden and builds them again
+        /// when it is shown after that.
+        /// </summary>
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (m_DirectXInitialized && Visible == m_ResourcesSaved)
+            {
+                m_ResourcesSaved = !Visible;
+                m_VisualElements.SaveResources(m_ResourcesSaved);
             }
         }
 

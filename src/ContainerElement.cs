@@ -104,6 +104,12 @@ namespace torneTec.Visualization.Instruments.XChart
             base.DisposeDrawing();
         }
 
+        internal override void SaveResources(bool save)
+        {
+            base.SaveResources(save);
+            m_VisualElements.SaveResources(save);
+        }
+
         public override void Render(UpdateReason updateReason)
         {
             base.Render(updateReason);

@@ -348,7 +348,7 @@ public class DirectXAccess : IDisposable, ISerializable
         if (m_DeviceLost) {
             // Test the cooperative mode of the device
             if (m_Device.TestCooperativeLevel() == ResultCode.DeviceNotReset) {
-                m_Device.Reset(m_PresentParameters);
+                ResetDevive();
                 m_DeviceLost = false;
             }
         }
@@ -393,8 +393,7 @@ public class DirectXAccess : IDisposable, ISerializable
         if (m_Device == null)
             return;
         // Guards against re-entrant rendering, e.g. a paint raised while drawing; the flag is
-        // reset only on the success path, so after a Direct3D9Exception this instance skips all
-        // further simple renders.
+        // reset after the draw, also when it failed with a Direct3D9Exception.
         if (m_RenderingRunning)
             return;
 
@@ -402,7 +401,7 @@ public class DirectXAccess : IDisposable, ISerializable
         if (m_DeviceLost) {
             // Test the cooperative mode of the device
             if (m_Device.TestCooperativeLevel() == ResultCode.DeviceNotReset) {
-                m_Device.Reset(m_PresentParameters);
+                ResetDevive();
                 m_DeviceLost = false;
             }
         }
@@ -440,12 +439,12 @@ public class DirectXAccess : IDisposable, ISerializable
                     m_SwapChainInfo.WindowSwapChain.Present(0);
                 }
             }
-            m_RenderingRunning = false;
         } catch (Direct3D9Exception ex) {
             if (ex.ResultCode == ResultCode.DeviceLost) {
                 m_DeviceLost = true;
             }
         }
+        m_RenderingRunning = false;
     }
 
     /// <summary>

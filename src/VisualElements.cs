@@ -71,6 +71,17 @@ namespace torneTec.Visualization.Instruments.XChart
             }
         }
 
+        /// <summary>
+        /// Releases the drawings' device resources (save) or builds them again.
+        /// </summary>
+        internal void SaveResources(bool save)
+        {
+            foreach (BaseElement element in m_Elements)
+            {
+                element.SaveResources(save);
+            }
+        }
+
         internal void DisposeDrawings()
         {
             foreach (BaseElement element in m_Elements)
