@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using torneTec.Visualization.Instruments.XChart;
@@ -5,8 +6,8 @@ using torneTec.Visualization.Instruments.XChart;
 namespace XChartExample
 {
     /// <summary>
-    /// A window with one chart: a title above the plot, an x axis below it, a y axis left of it and
-    /// a grid over it.
+    /// A window with one chart: a title above the plot, an x axis below it, a y axis left of it, a
+    /// grid over it and a sine signal that a timer moves.
     /// </summary>
     public class ExampleForm : Form
     {
@@ -15,6 +16,9 @@ namespace XChartExample
         private ChartAxis m_XAxis = new ChartAxis();
         private ChartAxis m_YAxis = new ChartAxis();
         private ChartGrid m_Grid = new ChartGrid();
+        private ChartSignal m_Signal = new ChartSignal();
+        private ValueStore m_ValueStore = new ValueStore();
+        private Timer m_Timer = new Timer();
 
         public ExampleForm()
         {
@@ -51,6 +55,41 @@ namespace XChartExample
             m_Grid.XAxis = m_XAxis;
             m_Grid.YAxis = m_YAxis;
             m_Chart.VisualElements.Add(m_Grid);
+
+            m_Signal.Position = plot;
+            m_Signal.XAxis = m_XAxis;
+            m_Signal.YAxis = m_YAxis;
+            m_Chart.VisualElements.Add(m_Signal);
+
+            m_ValueStore.BufferSize = 2000;
+            m_ValueStore.MinY = -1;
+            m_ValueStore.MaxY = 1;
+            m_ValueStore.InitializeBuffer();
+            m_ValueStore.ValueStoreChanged += new ValueStoreChangedDelegate(ValueStore_ValueStoreChanged);
+            ValueStore_ValueStoreChanged(false);
+
+            m_Timer.Interval = 50;
+            m_Timer.Tick += new EventHandler(Timer_Tick);
+            m_Timer.Start();
+        }
+
+        private void Timer_Tick(object sender, EventArgs e)
+        {
+            m_ValueStore.RefreshData();
+        }
+
+        private void ValueStore_ValueStoreChanged(bool forceUpdate)
+        {
+            m_Signal.SetData(m_ValueStore.DataBufferX, m_ValueStore.DataBufferY, m_ValueStore.DataBufferZ, m_ValueStore.DataBufferColor);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                m_Timer.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         public ChartControl Chart

@@ -43,6 +43,25 @@ namespace torneTec.Visualization.Instruments.XChart
     }
 
     /// <summary>
+    /// The ring counts vertices: two for each interval of DownsamplingFactor items.
+    /// </summary>
+    protected override int DrawingBufferSlots(int numberOfItems)
+    {
+      return numberOfItems / DownsamplingFactor * m_PointsPerInterval;
+    }
+
+    protected override SetDataResult UpdateDrawingBuffer(double[] xBuffer, double[] yBuffer, double[] zBuffer,
+                                                  int[] color, int firstIndexSourceBuffer, int numberOfNewSourceBufferItems,
+                                                  int firstIndexSignalBuffer, bool currentStepBufferOverrun,
+                                                  bool signalBufferEndReached, bool checkDataRange)
+    {
+      UpdateDownsamplingFactor();
+      UpdateThinLineDrawingBuffer(xBuffer, yBuffer, zBuffer, color, firstIndexSourceBuffer, numberOfNewSourceBufferItems, firstIndexSignalBuffer,
+        DrawingBufferSlots(numberOfNewSourceBufferItems), currentStepBufferOverrun, signalBufferEndReached);
+      return SetDataResult.OK;
+    }
+
+    /// <summary>
     /// Updates the drawing buffer (vertex buffer) for the ThinLine draw mode.
     /// </summary>
     /// <param name="xBuffer">The x values that shall be added to the drawing buffer.</param>
@@ -94,7 +113,7 @@ namespace torneTec.Visualization.Instruments.XChart
           {
             // Converts the vertex count back to source samples: 11 vertices with factor 4 and 2
             // points per interval gives 22 samples.
-            UpdateSimpleVertexBufferP2(dstream, xBuffer, yBuffer, zBuffer, color, firstIndexSourceBuffer, numberOfNewItems * DownsamplingFactor / m_PointsPerInterval, signalBufferNoOfNewPoints, false, true);
+            UpdateThinLineVertexBuffer(dstream, xBuffer, yBuffer, zBuffer, color, firstIndexSourceBuffer, numberOfNewItems * DownsamplingFactor / m_PointsPerInterval, false, true);
             VertexBufferThinLine.Unlock();
           }
         }
@@ -106,10 +125,9 @@ namespace torneTec.Visualization.Instruments.XChart
 
         if (dstream != null)
         {
-          // The source start is shifted by numberOfNewItems, a vertex count, not by the source
-          // samples the tail consumed; writeZeroIndex puts the saved last vertex at index 0 so the
-          // line joins across the wrap.
-          UpdateSimpleVertexBufferParallel(dstream, xBuffer, yBuffer, zBuffer, color, firstIndexSourceBuffer + numberOfNewItems, LastIndexDrawingBuffer * DownsamplingFactor / m_PointsPerInterval, signalBufferNoOfNewPoints, true, false);
+          // The source start is shifted by the samples the tail consumed; writeZeroIndex puts the
+          // saved last vertex at index 0 so the line joins across the wrap.
+          UpdateThinLineVertexBuffer(dstream, xBuffer, yBuffer, zBuffer, color, firstIndexSourceBuffer + numberOfNewItems * DownsamplingFactor / m_PointsPerInterval, LastIndexDrawingBuffer * DownsamplingFactor / m_PointsPerInterval, true, false);
           VertexBufferThinLine.Unlock();
         }
       }

@@ -103,7 +103,12 @@ namespace torneTec.Visualization.Instruments.XChart
           firstIndexSignalBuffer, currentStepBufferOverrun, signalBufferEndReached, checkDataRange);
       }
 
-      if (m_VertexBufferThickLine != null)
+      if (m_VertexBufferThickLine != null && Signal.LineStyle == SignalLineStyle.Fill)
+      {
+        result = UpdateFillStyleDrawingBuffer(xBuffer, yBuffer, null, color, firstIndexSourceBuffer, numberOfNewSourceBufferItems,
+          firstIndexSignalBuffer, currentStepBufferOverrun, signalBufferEndReached, checkDataRange);
+      }
+      else if (m_VertexBufferThickLine != null)
       {
         result = UpdateThickLineDrawingBuffer(xBuffer, yBuffer, null, color, firstIndexSourceBuffer, numberOfNewSourceBufferItems,
           firstIndexSignalBuffer, currentStepBufferOverrun, signalBufferEndReached, checkDataRange);
@@ -211,12 +216,13 @@ namespace torneTec.Visualization.Instruments.XChart
         // 2. step: set data in the overrun region
         if (result == SetDataResult.OK)
         {
+          // Two vertices a slot, as in the regular region; the source items are counted singly.
           int overrunCount = LastIndexDrawingBuffer + 1;
-          vertsStream = m_VertexBufferThickLine.Lock(0, overrunCount * DirectXAccess.SizeofColoredVertex, LockFlags.Discard);
+          vertsStream = m_VertexBufferThickLine.Lock(0, overrunCount * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
           if (vertsStream != null)
           {
             result = UpdateFillStyleVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer,
-                color, (firstIndexSourceBuffer + numOfRemainingItems) * 2, (overrunCount - 1) * 2, true, false, checkDataRange);
+                color, firstIndexSourceBuffer + numOfRemainingItems, overrunCount - 1, true, false, checkDataRange);
             m_VertexBufferThickLine.Unlock();
           }
         }
@@ -486,8 +492,7 @@ namespace torneTec.Visualization.Instruments.XChart
         }
 				actYValue = yBuffer[actIndex] + yConversionOffset;
 				prevYValue = yBuffer[prevActIndex] + yConversionOffset;
-        // These min/max checks run only when CheckExtremeValues is set. The fill and thin-line
-        // paths test the inverted flag.
+        // These min/max checks run only when CheckExtremeValues is set.
         if (checkDataRange)
         {
           if (xBuffer[actIndex] < xMin)
@@ -632,7 +637,7 @@ namespace torneTec.Visualization.Instruments.XChart
 					lastIndexSource = lastIndexSource - numOfItems;
 				}
 				actYValue = yBuffer[actIndex] + yConversionOffset;
-        if (!checkExtremeValues)
+        if (checkExtremeValues)
         {
           if (xBuffer[actIndex] < xMin)
           {
@@ -679,7 +684,7 @@ namespace torneTec.Visualization.Instruments.XChart
         m_LastVertexTopThickLine = actualVertNormal;
         m_LastVertexBottomThickLine = actualVertZero;
       }
-      if (!checkExtremeValues)
+      if (checkExtremeValues)
       {
         // add to storage
         if (!Signal.Statistics.AddExtremeValues(xMin, xMax, yMin, yMax))
@@ -741,7 +746,7 @@ namespace torneTec.Visualization.Instruments.XChart
           lastIndexSource = lastIndexSource - numOfItems;
         }
         actYValue = yBuffer[actIndex] + yConversionOffset;
-        if (!checkExtremeValues)
+        if (checkExtremeValues)
         {
           if (xBuffer[actIndex] < xMin)
           {
@@ -782,7 +787,7 @@ namespace torneTec.Visualization.Instruments.XChart
       {
         m_LastVertexSimpleDrawingBuffer = actualVert;
       }
-      if (!checkExtremeValues)
+      if (checkExtremeValues)
       {
         // add to storage
         if (!Signal.Statistics.AddExtremeValues(xMin, xMax, yMin, yMax))
@@ -1192,7 +1197,7 @@ namespace torneTec.Visualization.Instruments.XChart
     {
       get 
       {
-        return (Signal.LineStyle == SignalLineStyle.Direct && Signal.LineWidth > 1); 
+        return (Signal.LineStyle == SignalLineStyle.Direct && Signal.LineWidth > 1) || Signal.LineStyle == SignalLineStyle.Fill; 
       }
     }
     #endregion

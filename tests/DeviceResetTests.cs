@@ -33,6 +33,11 @@ namespace XChart.Tests
             chart.Add(new ChartToolbar(new ToolStrip()), new Rectangle(5, 150, 120, 24));
             ContainerElement bar = chart.Add(new Navigationbar { SelectionStart = 20, SelectionEnd = 60 }, new Rectangle(5, 180, 200, 21));
             bar.VisualElements.Add(new LayoutManager { Position = new Rectangle(0, 0, 200, 21) });
+            ChartAxis xAxis = chart.Add(new ChartAxis(), new Rectangle(220, 260, 150, 30));
+            ChartAxis yAxis = chart.Add(new ChartAxis { Horizontal = false }, new Rectangle(180, 180, 40, 80));
+            chart.Add(new ChartGrid { XAxis = xAxis, YAxis = yAxis }, new Rectangle(220, 180, 150, 80));
+            ChartSignal signal = chart.Add(new ChartSignal { XAxis = xAxis, YAxis = yAxis, LineWidth = 3, PointStyle = SignalPointStyle.Point }, new Rectangle(220, 180, 150, 80));
+            signal.SetData(new double[] { 1, 2, 3 }, new double[] { 4, 6, 5 }, new double[3], new int[3]);
         }
 
         /// <summary>
