@@ -98,7 +98,8 @@ namespace XChart.Tests
                     DrawRecord draw = device.Draws[i];
                     Assert.Equal(PrimitiveType.TriangleStrip, draw.PrimitiveType);
                     Assert.Equal(2, draw.PrimitiveCount);
-                    Assert.NotNull(draw.VertexDeclaration);
+                    // The declaration DrawTexture sets matches TextureColorVertex: position, texture, colour.
+                    Assert.Equal(new short[] { 0, 12, 20 }, draw.VertexDeclaration.Elements.Take(3).Select(e => e.Offset));
                     float x = 10 - i, y = 20 - i;
                     Assert.Equal(new[] { x, y, 0, 0, x, y + 40, 0, 1, x + 30, y, 1, 0, x + 30, y + 40, 1, 1 },
                         draw.Vertices<TextureColorVertex>().SelectMany(v => new[] { v.X, v.Y, v.U, v.V }));

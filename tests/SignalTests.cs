@@ -134,6 +134,7 @@ namespace XChart.Tests
                 Assert.True(points.GetRenderState<bool>(RenderState.PointSpriteEnable));
                 Assert.Equal(9f, points.GetRenderState<float>(RenderState.PointSize));
                 Assert.Equal(9, points.Texture.GetSurfaceLevel(0).Description.Width);
+                Assert.Equal(TextureFilter.Anisotropic, chart.Chart.Device.GetSamplerState(0, SamplerState.MinFilter));
 
                 chart.Signal.PointImagePath = ElementLookTests.ImageFile(12, 12);
                 chart.Signal.PointStyle = SignalPointStyle.UserDefined;

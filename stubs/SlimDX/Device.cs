@@ -49,7 +49,6 @@ namespace SlimDX.Direct3D9
         public ReadOnlyCollection<ClearRecord> Clears => m_Clears.AsReadOnly();
         public ReadOnlyCollection<PresentRecord> Presents => m_Presents.AsReadOnly();
         public ReadOnlyCollection<StretchRecord> Stretches => m_Stretches.AsReadOnly();
-        public bool IsLost => m_IsLost;
         public int ResetCount => m_ResetCount;
 
         public void ClearRecords()

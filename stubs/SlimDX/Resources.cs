@@ -24,7 +24,6 @@ namespace SlimDX.Direct3D9
             m_Bytes = new byte[sizeInBytes];
         }
 
-        public int SizeInBytes => m_Bytes.Length;
         public bool IsDisposed => m_IsDisposed;
 
         // A size of 0 locks from the offset to the end.
