@@ -118,7 +118,7 @@ namespace torneTec.Visualization.Instruments.XChart
 
             // Horizontal and vertical lines are extended by one pixel at the end so the last pixel
             // is also drawn; diagonal lines are not extended. The start is already shifted, so it
-            // is compared one pixel up and left of the end (equal values never matched).
+            // is compared one pixel up and left of the end.
             if (y1 + 1 == y2)
                 i = 1;
             else if (x1 + 1 == x2)
