@@ -41,6 +41,18 @@ namespace XChart.Tests
                 return Signal.AppendData(X, Y, new double[X.Length], new int[X.Length], count);
             }
 
+            /// <summary>
+            /// Two new items, (5, 1) and (6, 9), take the places of the two oldest in the source ring.
+            /// </summary>
+            public void AppendTwo()
+            {
+                X[0] = 5;
+                Y[0] = 1;
+                X[1] = 6;
+                Y[1] = 9;
+                Append(2);
+            }
+
             public DrawRecord[] Draw(UpdateReason updateReason = UpdateReason.Draw_Invalide)
             {
                 return Chart.Draw(updateReason).Draws.ToArray();
@@ -150,12 +162,7 @@ namespace XChart.Tests
             using (SignalChart chart = new SignalChart())
             {
                 chart.SetData();
-                // Two new items take the places of the two oldest in the source ring.
-                chart.X[0] = 5;
-                chart.Y[0] = 1;
-                chart.X[1] = 6;
-                chart.Y[1] = 9;
-                chart.Append(2);
+                chart.AppendTwo();
 
                 DrawRecord[] draws = chart.Draw();
                 Assert.Equal(new[] { 3, 0 }, draws.Select(d => d.StartVertex));
@@ -191,11 +198,7 @@ namespace XChart.Tests
             using (SignalChart chart = new SignalChart(s => { s.LineStyle = lineStyle; s.LineWidth = lineWidth; }))
             {
                 chart.SetData();
-                chart.X[0] = 5;
-                chart.Y[0] = 1;
-                chart.X[1] = 6;
-                chart.Y[1] = 9;
-                chart.Append(2);
+                chart.AppendTwo();
                 DrawRecord[] draws = chart.Draw();
                 Assert.Equal(new[] { 6, 0 }, draws.Select(d => d.StartVertex));
                 ColoredVertex[] head = draws[1].Vertices<ColoredVertex>();
