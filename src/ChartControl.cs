@@ -135,6 +135,13 @@ namespace torneTec.Visualization.Instruments.XChart
         {
             if (m_DirectXInitialized)
             {
+                // With advanced invalidation a whole-window paint (Invalidate(), a resize) and a
+                // paint no element listed a rectangle for (the first one, the system's) redraw the
+                // window; an empty list draws nothing.
+                if (m_DirectXAccess.UseAdvancedInvalidation && (e.ClipRectangle == ClientRectangle || m_DirectXAccess.InvalidateList.Count == 0))
+                {
+                    m_DirectXAccess.InvalidateList.Add(ClientRectangle);
+                }
                 m_DirectXAccess.Render(m_VisualElements, BackColor, e.ClipRectangle, UpdateReason.Draw_Invalide);
             }
         }

@@ -323,6 +323,8 @@ public class DirectXAccess : IDisposable, ISerializable
             return;
         // Recreate backbuffer + depth/stencil only if window size changed.
         UpdateSwapChainInfo (renderWindow);
+        // The snapshot is taken again at the new size of the window's back buffer.
+        m_NewBackbufferSnapshotNecessary = true;
     }
 
     #endregion
@@ -377,7 +379,7 @@ public class DirectXAccess : IDisposable, ISerializable
                 m_SurfaceRenderer.DrawReferenceSurface(0.5);
             }
             m_Device.EndScene();
-            m_Device.Present();
+            m_SwapChainInfo.WindowSwapChain.Present(0);
         } catch (Direct3D9Exception ex) {
             if (ex.ResultCode == ResultCode.DeviceLost) {
                 m_DeviceLost = true;
@@ -499,11 +501,13 @@ public class DirectXAccess : IDisposable, ISerializable
     }
 
     /// <summary>
-    /// Recomputes only this window's matrices; requires that this instance has a swap chain.
+    /// Recomputes only this window's matrices; before the window has a swap chain the settings
+    /// are only kept, InitializeSwapChainInfo uses them.
     /// </summary>
     private void UpdateProjectionViewMatrix ()
     {
-        GetProjectionViewMatrix (m_SwapChainInfo.RenderWindow, out m_SwapChainInfo.ViewMatrix, out m_SwapChainInfo.ProjectionMatrix);
+        if (m_SwapChainInfo != null)
+            GetProjectionViewMatrix (m_SwapChainInfo.RenderWindow, out m_SwapChainInfo.ViewMatrix, out m_SwapChainInfo.ProjectionMatrix);
     }
 
     private bool InitializeDirectX9Device (Control control)
@@ -593,6 +597,12 @@ public class DirectXAccess : IDisposable, ISerializable
         SetInitialRenderStates();
         RecreateDeviceResources();
         NewBackbufferSnapshotNecessary = true;
+        // Reset puts the device's own targets back, so the frame that resets binds this window's
+        // again, as Render did before.
+        m_Device.SetTransform(TransformState.View, m_SwapChainInfo.ViewMatrix);
+        m_Device.SetTransform(TransformState.Projection, m_SwapChainInfo.ProjectionMatrix);
+        m_Device.SetRenderTarget(0, m_SwapChainInfo.WindowBackBuffer);
+        m_Device.DepthStencilSurface = m_SwapChainInfo.DepthStencilBuffer;
     }
 
     #endregion //Private Member

@@ -85,7 +85,7 @@ namespace torneTec.Visualization.Instruments.XChart
       System.IO.MemoryStream ms = new System.IO.MemoryStream();
       bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
       ms.Position = 0;
-      return SlimDX.Direct3D9.Texture.FromStream(device, ms, Usage.None, Pool.Default);
+      return SlimDX.Direct3D9.Texture.FromStream(device, ms, Usage.None, Pool.Managed);
     }
   }
 

@@ -340,8 +340,8 @@ namespace torneTec.Visualization.Instruments.XChart
     }
 
     /// <summary>
-    /// The texture is kept registered (false), because only the buffers belong to the default pool
-    /// and are lost on reset.
+    /// The texture is kept registered (false): textures are made in the managed pool and survive a
+    /// reset, only the buffers belong to the default pool and are lost on reset.
     /// </summary>
     protected virtual void OnRecreateDeviceResources(Device device)
     {

@@ -1027,8 +1027,9 @@ namespace torneTec.Visualization.Instruments.XChart
           DrawSimpleLine(FirstIndexDrawingBuffer, LastIndexDrawingBuffer, false);
         }
       }
-      // Antialias and scissor state are reset so later drawing is not affected.
-      m_DirectXAccess.Device.SetRenderState(RenderState.MultisampleAntialias, false);
+      // Antialias is set back to the chart's setting and the scissor test is switched off, so
+      // later drawing is not affected.
+      m_DirectXAccess.Device.SetRenderState(RenderState.MultisampleAntialias, m_DirectXAccess.MultiSampleEnabled);
 
       if (Signal.ClippingEnabled)
       {

@@ -14,6 +14,7 @@ namespace torneTec.Visualization.Instruments.XChart
         Surface m_RenderSurface = null;
         Surface m_OriginalSurface = null;
         System.Drawing.Rectangle m_RenderRectangle;
+        System.Drawing.Rectangle m_Position;
         bool m_bEntireBackbuffer;
         Color m_ClearColor = Color.Black;
 
@@ -26,9 +27,10 @@ namespace torneTec.Visualization.Instruments.XChart
         public SurfaceRenderer(DirectXAccess directXAccess)
         {
             m_DirectXAccess = directXAccess;
-            // This constructor uses the full back-buffer size, and Draw stretches the result over
-            // the whole back buffer.
-            m_RenderRectangle = new System.Drawing.Rectangle(0, 0, m_DirectXAccess.PresentParameters.BackBufferWidth, m_DirectXAccess.PresentParameters.BackBufferHeight);
+            // This constructor uses the size of the window's back buffer, the render target, and
+            // Draw stretches the result over the whole back buffer.
+            SurfaceDescription backBuffer = m_DirectXAccess.Device.GetRenderTarget(0).Description;
+            m_RenderRectangle = new System.Drawing.Rectangle(0, 0, backBuffer.Width, backBuffer.Height);
 
             DirectXAccess.OnDisposeDeviceResources += new OnDisposeDeviceResourcesDelegate(this.OnDisposeDeviceResources);
             DirectXAccess.OnRecreateDeviceResources += new OnRecreateDeviceResourcesDelegate(this.OnRecreateDeviceResources);
@@ -42,8 +44,9 @@ namespace torneTec.Visualization.Instruments.XChart
         public SurfaceRenderer(DirectXAccess directXAccess, System.Drawing.Rectangle position)
         {
             m_DirectXAccess = directXAccess;
-            // Only the size of position is used. The surface always starts at 0,0.
+            // The surface always starts at 0,0; Draw copies it to position.
             m_RenderRectangle = new System.Drawing.Rectangle(0, 0, position.Width, position.Height);
+            m_Position = position;
 
             DirectXAccess.OnDisposeDeviceResources += new OnDisposeDeviceResourcesDelegate(this.OnDisposeDeviceResources);
             DirectXAccess.OnRecreateDeviceResources += new OnRecreateDeviceResourcesDelegate(this.OnRecreateDeviceResources);
@@ -102,7 +105,7 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public void Draw()
         {
-            Surface backBuffer = m_DirectXAccess.Device.GetBackBuffer(0, 0);
+            Surface backBuffer = m_DirectXAccess.Device.GetRenderTarget(0);
 
             if (backBuffer != null)
             {
@@ -113,9 +116,7 @@ namespace torneTec.Visualization.Instruments.XChart
                 }
                 else
                 {
-                    Rectangle bounds = new Rectangle(300, 300, 400, 80);
-
-                    m_DirectXAccess.Device.StretchRectangle(m_RenderSurface, m_RenderRectangle, backBuffer, bounds, SlimDX.Direct3D9.TextureFilter.None);
+                    m_DirectXAccess.Device.StretchRectangle(m_RenderSurface, m_RenderRectangle, backBuffer, m_Position, SlimDX.Direct3D9.TextureFilter.None);
                 }
             }
         }

@@ -59,6 +59,15 @@ namespace torneTec.Visualization.Instruments.XChart
     {
       m_DirectXAccess.Device.BeginScene();
 
+      // The surface follows the window's back buffer, the render target now: one made at another
+      // target (the device's own, at initialization or after a reset, or the window's before a
+      // resize) is made again at the window's size.
+      if(m_OriginalSurface != m_DirectXAccess.Device.GetRenderTarget(0))
+      {
+        Dispose();
+        CreateRenderSurface();
+      }
+
       // Render into surface
       m_DirectXAccess.Device.SetRenderTarget(0, m_RenderSurface);
 
@@ -75,12 +84,12 @@ namespace torneTec.Visualization.Instruments.XChart
     }
 
     /// <summary>
-    /// Copies the offscreen surface to the back buffer unscaled; both have the back buffer's size,
-    /// so no filtering is needed.
+    /// Copies the offscreen surface to the window's back buffer, the render target, unscaled; both
+    /// have the back buffer's size, so no filtering is needed.
     /// </summary>
     public void Draw()
     {
-      Surface backBufferSurface = m_DirectXAccess.Device.GetBackBuffer(0, 0);
+      Surface backBufferSurface = m_DirectXAccess.Device.GetRenderTarget(0);
       if(backBufferSurface != null)
       {
         m_DirectXAccess.Device.StretchRectangle(m_RenderSurface, backBufferSurface, TextureFilter.None);
@@ -93,14 +102,14 @@ namespace torneTec.Visualization.Instruments.XChart
     /// <param name="factor">Given parameter is used to scale the surface.</param>
     public void DrawReferenceSurface(double factor)
     {
-      Surface backBufferSurface = m_DirectXAccess.Device.GetBackBuffer(0, 0);
+      Surface backBufferSurface = m_DirectXAccess.Device.GetRenderTarget(0);
       if(backBufferSurface != null)
       {
         // The preview goes to the top-right corner, scaled by factor in both directions, so the
         // aspect ratio stays the same; with an 800x600 buffer and factor 0.25 the target is
         // 200x150 at x = 600.
-        int screenWidth = m_DirectXAccess.PresentParameters.BackBufferWidth;
-        int screenHeight = m_DirectXAccess.PresentParameters.BackBufferHeight;
+        int screenWidth = backBufferSurface.Description.Width;
+        int screenHeight = backBufferSurface.Description.Height;
 
         int incrementSize;
 
@@ -124,8 +133,8 @@ namespace torneTec.Visualization.Instruments.XChart
       // in Dispose.
       m_OriginalSurface = m_DirectXAccess.Device.GetRenderTarget(0);
 
-      int renderSurfaceX = m_DirectXAccess.PresentParameters.BackBufferWidth;
-      int renderSurfaceY = m_DirectXAccess.PresentParameters.BackBufferHeight;
+      int renderSurfaceX = m_OriginalSurface.Description.Width;
+      int renderSurfaceY = m_OriginalSurface.Description.Height;
 
       // Same size and multisampling as the back buffer, which StretchRectangle needs to copy the
       // surface without scaling in Draw.

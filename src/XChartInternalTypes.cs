@@ -372,12 +372,13 @@ namespace torneTec.Visualization.Instruments.XChart
         {
             int quality;
             // Resets to no anti-aliasing before probing, so a device that supports no multi-sample
-            // type ends with None and level 0 rather than keeping values from an earlier check.
+            // type, or a desire of None, ends with None and level 0 rather than keeping values from
+            // an earlier check.
             m_MultiSampleQualityLevel = 0;
             m_MultiSampleType = MultisampleType.None;
             bool isFSAACapable = false;
             // Check for desired MultiSampling Settings
-            for (int i = 1; i < (int)MultisampleType.SixteenSamples; i++)
+            for (int i = 1; m_DesiredMultiSampleType != MultisampleType.None && i < (int)MultisampleType.SixteenSamples; i++)
             {
                 // Probes a windowed A8R8G8B8 back buffer on adapter 0. A device created with
                 // another format or in full-screen mode may support different types and levels.

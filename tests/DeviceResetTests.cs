@@ -69,7 +69,8 @@ namespace XChart.Tests
                 Device device = chart.Draw();
                 Assert.Equal(resets + 1, device.ResetCount);
                 Assert.True(swapChain.IsDisposed);
-                Assert.Single(device.Presents);
+                // The frame that resets clears the window's new back buffer and presents it.
+                Assert.Same(device.Presents.Single().SwapChain.GetBackBuffer(0), device.Clears.Single().RenderTarget);
                 Assert.Equal(before, Record(device));
             }
         }
@@ -112,10 +113,14 @@ namespace XChart.Tests
                 Assert.Equal(listed, dx.InvalidateList);
                 Device device = chart.Draw();
 
-                // The first draw takes the snapshot in its own surface, then copies it back.
+                // The first draw takes the snapshot in its own surface of the window's size, then
+                // copies it into the window's back buffer and presents the window.
                 ClearRecord snapshot = device.Clears[0];
                 Assert.Empty(snapshot.Rectangles);
+                Assert.Equal(new[] { 400, 300 }, new[] { snapshot.RenderTarget.Description.Width, snapshot.RenderTarget.Description.Height });
+                Surface window = device.Presents.Single().SwapChain.GetBackBuffer(0);
                 Assert.Same(snapshot.RenderTarget, device.Stretches.Single().Source);
+                Assert.Same(window, device.Stretches.Single().Destination);
                 Assert.Equal(listed, device.Clears[1].Rectangles);
                 // The stencil is marked over the listed rectangles only, colour writes off.
                 Rectangle[] marked = device.Draws.Where(d => d.GetRenderState<ColorWriteEnable>(RenderState.ColorWriteEnable) == ColorWriteEnable.Alpha)
@@ -128,7 +133,6 @@ namespace XChart.Tests
                 Assert.All(redrawn, d => Assert.Equal(Compare.Equal, d.GetRenderState<Compare>(RenderState.StencilFunc)));
                 Assert.All(redrawn, d => Assert.Equal(7, d.GetRenderState<int>(RenderState.StencilRef)));
                 Assert.False(device.GetRenderState<bool>(RenderState.StencilEnable));
-                Assert.Single(device.Presents);
                 Assert.Empty(dx.InvalidateList);
 
                 // Later draws keep the snapshot; the reference copy goes on top when asked for.
@@ -138,6 +142,7 @@ namespace XChart.Tests
                 Assert.Equal(element.Position, device.Clears.Single().Rectangles.Single());
                 Assert.Equal(new[] { TextureFilter.None, TextureFilter.Point }, device.Stretches.Select(s => s.Filter).ToArray());
                 Assert.All(device.Stretches, s => Assert.Same(snapshot.RenderTarget, s.Source));
+                Assert.Equal(new Rectangle(200, 0, 200, 150), device.Stretches[1].DestinationRectangle);
 
                 // A lost device is reset on the next draw, which takes a new snapshot.
                 int resets = device.ResetCount;
@@ -148,7 +153,16 @@ namespace XChart.Tests
                 device = chart.Draw();
                 Assert.Equal(resets + 1, device.ResetCount);
                 Assert.Empty(device.Clears[0].Rectangles);
-                Assert.Single(device.Presents);
+                Assert.Same(device.Presents.Single().SwapChain.GetBackBuffer(0), device.Clears[1].RenderTarget);
+
+                // A whole-window paint, here after a resize, redraws the window over a new snapshot.
+                chart.Form.Show();
+                device.ClearRecords();
+                chart.Chart.Size = new Size(200, 100);
+                chart.Chart.Update();
+                Assert.Equal(200, device.Clears[0].RenderTarget.Description.Width);
+                Assert.Equal(chart.Chart.ClientRectangle, device.Clears[1].Rectangles.Single());
+                Assert.Same(device.Presents.Single().SwapChain.GetBackBuffer(0), device.Stretches[0].Destination);
             }
         }
     }

@@ -188,8 +188,16 @@ namespace XChart.Tests
                 renderer.Draw();
                 StretchRecord copy = device.Stretches.Single();
                 Assert.Same(own, copy.Source);
-                Assert.Same(device.GetBackBuffer(0, 0), copy.Destination);
+                Assert.Same(target, copy.Destination);
                 Assert.Equal(new Rectangle(0, 0, 40, 20), copy.SourceRectangle);
+                Assert.Equal(new Rectangle(5, 5, 40, 20), copy.DestinationRectangle);
+                renderer.Dispose();
+
+                // Without a rectangle it takes the size of the window's back buffer.
+                renderer = new SurfaceRenderer(chart.Chart.DirectXAccess);
+                renderer.Begin();
+                Assert.Equal(new[] { 400, 300 }, new[] { device.GetRenderTarget(0).Description.Width, device.GetRenderTarget(0).Description.Height });
+                renderer.End();
                 renderer.Dispose();
             }
         }
@@ -248,8 +256,9 @@ namespace XChart.Tests
         public void DeviceCapabilitiesFollowTheRequestWhereTheDeviceAllows()
         {
             CreateFlags hardware = CreateFlags.Multithreaded | CreateFlags.HardwareVertexProcessing;
-            Assert.Equal(CreateFlags.FpuPreserve | CreateFlags.SoftwareVertexProcessing,
-                Checked(CreateFlags.SoftwareVertexProcessing, MultisampleType.None, 0).CreateFlags);
+            Device9Settings none = Checked(CreateFlags.SoftwareVertexProcessing, MultisampleType.None, 0);
+            Assert.Equal(CreateFlags.FpuPreserve | CreateFlags.SoftwareVertexProcessing, none.CreateFlags);
+            Assert.Equal(new object[] { MultisampleType.None, 0 }, new object[] { none.MultiSampleType, none.MultiSampleQualityLevel });
             Assert.Equal(CreateFlags.FpuPreserve | CreateFlags.HardwareVertexProcessing,
                 Checked(hardware | CreateFlags.SoftwareVertexProcessing, MultisampleType.None, 0).CreateFlags);
 

@@ -18,9 +18,11 @@ namespace XChart.Tests
         public readonly Form Form = new Form();
         public readonly ChartControl Chart = new ChartControl();
 
-        public TestChart(int width = 400, int height = 300)
+        /// <param name="beforeHandle">Settings made before the handle exists, as a form's constructor makes them.</param>
+        public TestChart(int width = 400, int height = 300, Action<ChartControl> beforeHandle = null)
         {
             Chart.Size = new Size(width, height);
+            beforeHandle?.Invoke(Chart);
             Form.Controls.Add(Chart);
             IntPtr handle = Chart.Handle;
         }
