@@ -86,6 +86,8 @@ namespace torneTec.Visualization.Instruments.XChart
 
     protected override void ResizeDrawingBuffer(int newSize)
     {
+      // A new ring starts a new line: its first pair is a plain end, not a joint.
+      m_AppendThickLine = false;
       DisposeVertexBuffer();
       BufferSizeSignal = newSize;
       CreateVertexBuffer(BufferSizeSignal);
@@ -470,11 +472,12 @@ namespace torneTec.Visualization.Instruments.XChart
       int lastIndexSource = firstIndexSourceBuffer + numberOfNewSourceBufferItems - 1;
       int prevActIndex = 0;
 
-      // Normally the first item only supplies the previous point of the first segment, so the loop
-      // starts one later. With ignoreLastPoint set, the loop starts at the first item, and its
-      // predecessor comes from the wrap.
+      // Normally the first item only supplies the previous point of the first segment, so drawing
+      // starts one later; a new line's first item is still checked, an appended line's was checked
+      // before. With ignoreLastPoint set, the loop starts at the first item, and its predecessor
+      // comes from the wrap.
       int startValue = ignoreLastPoint ? 0 : 1;
-      for (int actIndex = firstIndexSourceBuffer + startValue; actIndex <= lastIndexSource; actIndex++)
+      for (int actIndex = firstIndexSourceBuffer + (appendPoints ? startValue : 0); actIndex <= lastIndexSource; actIndex++)
       {
         // Source indices wrap around the source ring. The first and last bounds shift with
         // actIndex so the position tests below still hold after the wrap.
@@ -515,6 +518,10 @@ namespace torneTec.Visualization.Instruments.XChart
             yMax = actYValue;
             result |= SetDataResult.YDataLimitExceeded;
           }
+        }
+        if (actIndex < firstIndexSourceBuffer + startValue)
+        {
+          continue;
         }
         
         float tmpX = showIndices ? (float)(((double)actIndex - minValueX) * factorX + offsetX) : (float)(((double)xBuffer[actIndex]	- minValueX) * factorX + offsetX);
@@ -1076,17 +1083,17 @@ namespace torneTec.Visualization.Instruments.XChart
       }
       else
       {
+        if (appendLine)
+        {
+          firstIndexSignal -= startValue;
+          if (firstIndexSignal < 0)
+          {
+            firstIndexSignal = 0;
+          }
+        }
         int numberOfVertices = lastIndexSignal - firstIndexSignal;
         if (numberOfVertices > 0)
         {
-          if (appendLine)
-          {
-            firstIndexSignal -= startValue;
-            if (firstIndexSignal < 0)
-            {
-              firstIndexSignal = 0;
-            }
-          }
           m_DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, firstIndexSignal * 2, numberOfVertices * 2);
         }
       }

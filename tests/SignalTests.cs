@@ -114,6 +114,14 @@ namespace XChart.Tests
                     Assert.Equal(4f, Math.Abs(pairs[2 * i].Y - pairs[2 * i + 1].Y), 3);
                     Assert.Equal(249 - 5 * 19.9, (pairs[2 * i].Y + pairs[2 * i + 1].Y) / 2, 3);
                 }
+
+                // Shown again (here for a new colour), the first pair stays square to its segment.
+                chart.Y[4] = 9;
+                chart.SetData();
+                chart.Signal.Color = Color.Red;
+                pairs = chart.Draw().Single().Vertices<ColoredVertex>();
+                Assert.Equal(pairs[0].X, pairs[1].X, 3);
+                Assert.Equal(4f, Math.Abs(pairs[0].Y - pairs[1].Y), 3);
             }
         }
 
@@ -204,13 +212,25 @@ namespace XChart.Tests
                 ColoredVertex[] head = draws[1].Vertices<ColoredVertex>();
                 Assert.Equal(6, head.Length);
                 Assert.Equal(50 + 6 * 29.9, (head[4].X + head[5].X) / 2, 3);
+
+                // Add-only drawing reaches from two slots back to the new item.
+                chart.Signal.DrawOnlyNewPointsIfPossible = true;
+                chart.X[2] = 7;
+                chart.Chart.Form.Show();
+                chart.Chart.Device.ClearRecords();
+                chart.Append(1);
+                ColoredVertex[] added = chart.Chart.Device.Draws.Single().Vertices<ColoredVertex>();
+                Assert.Equal(6, added.Length);
+                Assert.Equal(50 + 7 * 29.9, (added[4].X + added[5].X) / 2, 3);
             }
         }
 
-        [Fact]
-        public void ExtremeValuesAreReportedOnlyWhileChecked()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(4)]
+        public void ExtremeValuesAreReportedOnlyWhileChecked(int lineWidth)
         {
-            using (SignalChart chart = new SignalChart())
+            using (SignalChart chart = new SignalChart(s => s.LineWidth = lineWidth))
             {
                 Assert.Equal(SetDataResult.OK, chart.SetData());
                 Assert.Equal(double.MaxValue, chart.Signal.Statistics.YMin);
