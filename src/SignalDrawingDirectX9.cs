@@ -682,7 +682,6 @@ namespace torneTec.Visualization.Instruments.XChart
 				// between them fills the area under the curve.
 				actualVertZero = actualVertNormal;
 				actualVertZero.Y = (float)offsetY;
-				actualVertZero.Color = Color.Green.ToArgb();
         vertsStream.Write(actualVertZero);        
       }
       // As in the thin path, the last pair is kept so the wrapped write can start with it.

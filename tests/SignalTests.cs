@@ -139,6 +139,7 @@ namespace XChart.Tests
                     AssertAt(pairs[2 * i], chart.X[i], chart.Y[i]);
                     AssertAt(pairs[2 * i + 1], chart.X[i], 0);
                 }
+                Assert.All(pairs, v => Assert.Equal(Color.Blue.ToArgb(), v.Color));
             }
         }
 
