@@ -844,6 +844,7 @@ namespace torneTec.Visualization.Instruments.XChart
       if (m_PointTexture != null)
       {
         m_DirectXAccess.TextureManager.UnRegisterTexture(m_PointTexture);
+        m_PointTexture = null;
       }
 			if (pointStyle != SignalPointStyle.None)
 			{

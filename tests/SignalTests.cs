@@ -157,6 +157,12 @@ namespace XChart.Tests
                 Assert.Equal(9, points.Texture.GetSurfaceLevel(0).Description.Width);
                 Assert.Equal(TextureFilter.Anisotropic, chart.Chart.Device.GetSamplerState(0, SamplerState.MinFilter));
 
+                // The texture is shared: points switched off and on again release only their own hold.
+                Texture shared = chart.Chart.Chart.DirectXAccess.TextureManager.RegisterPointTexture(SignalPointStyle.Diamond, 9);
+                chart.Signal.PointStyle = SignalPointStyle.None;
+                chart.Signal.PointStyle = SignalPointStyle.Diamond;
+                Assert.Equal(2, ((ChartImageInfo)shared.Tag).RefCount);
+
                 chart.Signal.PointImagePath = ElementLookTests.ImageFile(12, 12);
                 chart.Signal.PointStyle = SignalPointStyle.UserDefined;
                 points = chart.Draw().Single();
