@@ -119,6 +119,14 @@ namespace torneTec.Visualization.Instruments.XChart
         }
 
         /// <summary>
+        /// Sets DownsamplingFactor for numberOfItems items shown anew; a downsampling drawing
+        /// overrides it.
+        /// </summary>
+        protected virtual void UpdateDownsamplingFactor(int numberOfItems)
+        {
+        }
+
+        /// <summary>
         /// The slots that numberOfItems source items take in the ring.
         /// </summary>
         protected virtual int DrawingBufferSlots(int numberOfItems)
@@ -133,6 +141,7 @@ namespace torneTec.Visualization.Instruments.XChart
         public SetDataResult ShowItems(double[] xBuffer, double[] yBuffer, double[] zBuffer, int[] color,
             int firstIndexSource, int numberOfItems, SignalUpdateMode updateMode)
         {
+            UpdateDownsamplingFactor(numberOfItems);
             int slots = DrawingBufferSlots(numberOfItems);
             ResizeDrawingBuffer(slots);
             m_FirstIndexDrawingBuffer = 1;

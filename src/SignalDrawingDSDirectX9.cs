@@ -34,12 +34,25 @@ namespace torneTec.Visualization.Instruments.XChart
     }
 
     /// <summary>
-    /// With a factor of 1 every interval holds a single sample, so its min and max are the same
-    /// point and each sample is written twice.
+    /// About one interval a pixel of the signal's width, at least one item an interval; appends
+    /// keep the factor.
     /// </summary>
-    private void UpdateDownsamplingFactor()
+    protected override void UpdateDownsamplingFactor(int numberOfItems)
     {
-      DownsamplingFactor = 1;
+      DownsamplingFactor = Math.Max(1, numberOfItems / Math.Max(1, Signal.Position.Width));
+    }
+
+    /// <summary>
+    /// The downsampled signal draws its thin min/max line whatever the line style.
+    /// </summary>
+    protected override bool NeedsThinLineResources
+    {
+      get { return true; }
+    }
+
+    protected override bool NeedsThickLineResources
+    {
+      get { return false; }
     }
 
     /// <summary>
@@ -55,7 +68,6 @@ namespace torneTec.Visualization.Instruments.XChart
                                                   int firstIndexSignalBuffer, bool currentStepBufferOverrun,
                                                   bool signalBufferEndReached, bool checkDataRange)
     {
-      UpdateDownsamplingFactor();
       UpdateThinLineDrawingBuffer(xBuffer, yBuffer, zBuffer, color, firstIndexSourceBuffer, numberOfNewSourceBufferItems, firstIndexSignalBuffer,
         DrawingBufferSlots(numberOfNewSourceBufferItems), currentStepBufferOverrun, signalBufferEndReached);
       return SetDataResult.OK;

@@ -1152,7 +1152,8 @@ namespace torneTec.Visualization.Instruments.XChart
 
     private void DrawSimplePrimitives(int startIndex, int numberOfItems)
     {
-      if (Signal.LineStyle == SignalLineStyle.Direct)
+      // A fill without its strip buffer (downsampled) is drawn as a line too.
+      if (Signal.LineStyle == SignalLineStyle.Direct || (Signal.LineStyle == SignalLineStyle.Fill && !NeedsThickLineResources))
       {
         // A line strip needs at least two vertices, and n vertices give n-1 segments.
         if (numberOfItems > 1)
@@ -1190,7 +1191,7 @@ namespace torneTec.Visualization.Instruments.XChart
       m_DirectXAccess = null;
     }
 
-    bool NeedsThinLineResources
+    protected virtual bool NeedsThinLineResources
     {
       get
       {
@@ -1200,7 +1201,7 @@ namespace torneTec.Visualization.Instruments.XChart
         return ((Signal.LineStyle == SignalLineStyle.Direct && Signal.LineWidth == 1) || !(Signal.PointStyle == SignalPointStyle.None));
       }
     }
-    bool NeedsThickLineResources
+    protected virtual bool NeedsThickLineResources
     {
       get 
       {

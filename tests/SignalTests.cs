@@ -294,6 +294,16 @@ namespace XChart.Tests
                 ColoredVertex[] head = draws[1].Vertices<ColoredVertex>();
                 AssertAt(head[0], 4, 2);
                 AssertAt(head[2], 5, 1);
+
+                // A signal two pixels wide takes two items an interval; a fill is drawn as the line too.
+                chart.Signal.LineStyle = SignalLineStyle.Fill;
+                chart.Signal.Position = new Rectangle(50, 50, 2, 200);
+                line = chart.Draw().Single();
+                Assert.Equal(PrimitiveType.LineStrip, line.PrimitiveType);
+                points = line.Vertices<ColoredVertex>();
+                Assert.Equal(4, points.Length);
+                AssertAt(points[2], 3, 8);
+                AssertAt(points[3], 4, 2);
             }
         }
 
