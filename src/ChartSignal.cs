@@ -242,7 +242,7 @@ namespace torneTec.Visualization.Instruments.XChart
             {
                 return SetDataResult.OK;
             }
-            int firstIndexSource = (m_NextSourceIndex - m_VisibleItems + m_XBuffer.Length) % m_XBuffer.Length;
+            int firstIndexSource = (m_NextSourceIndex - m_VisibleItems + m_XBuffer.Length) % Math.Max(1, m_XBuffer.Length);
             return SignalDrawing.ShowItems(m_XBuffer, m_YBuffer, m_ZBuffer, m_ColorBuffer, firstIndexSource, m_VisibleItems, updateMode);
         }
 

@@ -146,7 +146,7 @@ namespace torneTec.Visualization.Instruments.XChart
             ResizeDrawingBuffer(slots);
             m_FirstIndexDrawingBuffer = 1;
             m_FirstNewIndexDrawingBuffer = 1;
-            m_LastIndexDrawingBuffer = slots;
+            m_LastIndexDrawingBuffer = slots > 0 ? slots : -1;
             m_BufferOverrunOccured = false;
             m_PreviousItemOffset = 0;
             return Update(xBuffer, yBuffer, zBuffer, color, firstIndexSource, numberOfItems, 1, false, updateMode);
@@ -159,6 +159,15 @@ namespace torneTec.Visualization.Instruments.XChart
         public SetDataResult AppendItems(double[] xBuffer, double[] yBuffer, double[] zBuffer, int[] color,
             int firstIndexSource, int numberOfItems)
         {
+            SignalUpdateMode updateMode = SignalUpdateMode.AppendData;
+            if (m_LastIndexDrawingBuffer < 0)
+            {
+                // An empty ring takes the length of the arrays, which are the ring; all it then
+                // shows is new, so it is drawn whole.
+                ResizeDrawingBuffer(DrawingBufferSlots(xBuffer.Length));
+                m_LastIndexDrawingBuffer = 0;
+                updateMode = SignalUpdateMode.NewData;
+            }
             int slots = DrawingBufferSlots(numberOfItems);
             int firstIndexSignal = m_LastIndexDrawingBuffer + 1;
             bool overrun = m_LastIndexDrawingBuffer + slots > m_BufferSizeSignal;
@@ -177,7 +186,7 @@ namespace torneTec.Visualization.Instruments.XChart
                 m_FirstIndexDrawingBuffer = m_LastIndexDrawingBuffer % m_BufferSizeSignal + 1;
             }
             m_FirstNewIndexDrawingBuffer = firstIndexSignal;
-            return Update(xBuffer, yBuffer, zBuffer, color, firstIndexSource, numberOfItems, firstIndexSignal, overrun, SignalUpdateMode.AppendData);
+            return Update(xBuffer, yBuffer, zBuffer, color, firstIndexSource, numberOfItems, firstIndexSignal, overrun, updateMode);
         }
 
         private SetDataResult Update(double[] xBuffer, double[] yBuffer, double[] zBuffer, int[] color, int firstIndexSource,

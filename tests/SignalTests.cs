@@ -176,7 +176,10 @@ namespace XChart.Tests
         {
             using (SignalChart chart = new SignalChart())
             {
-                chart.SetData();
+                // Empty data show nothing; appending to them fills a ring as long as the arrays.
+                chart.Signal.SetData(new double[0], new double[0], new double[0], new int[0]);
+                Assert.Empty(chart.Draw());
+                chart.Append(5);
                 chart.AppendTwo();
 
                 DrawRecord[] draws = chart.Draw();
