@@ -163,8 +163,6 @@ namespace torneTec.Visualization.Instruments.XChart
 
             // calc function values
             double randomValue = 1;
-            // Integer span, so maxMin / 2 below truncates: with MinY 0 and MaxY 9 the midline is
-            // 4, not 4.5.
             int maxMin = m_MaxY - m_MinY;
 
             for (int i = 0; i < n; i++)
@@ -178,7 +176,7 @@ namespace torneTec.Visualization.Instruments.XChart
                 // Five full sine periods over the buffer, centred on MinY + maxMin / 2 with
                 // amplitude maxMin / 2, then scaled by randomValue in [0, 1), so random samples
                 // can fall below MinY.
-                m_DataBufferY[i] = ((Math.Sin((double)i / (double)n * 2 * Math.PI * 5) * maxMin / 2) + ((maxMin / 2) + m_MinY)) * (randomValue);
+                m_DataBufferY[i] = ((Math.Sin((double)i / (double)n * 2 * Math.PI * 5) * maxMin / 2) + ((maxMin / 2.0) + m_MinY)) * (randomValue);
                 m_DataBufferColor[i] = Color.White.ToArgb();
             }
         }
@@ -205,7 +203,7 @@ namespace torneTec.Visualization.Instruments.XChart
                     randomValue = r.NextDouble();
 
                 m_DataBufferX[i] = (double)i * (m_MaxX - m_MinX) / n + m_MinX;
-                m_DataBufferY[i] = (((Math.Sin((double)i / (double)n * 2 * Math.PI * 5 + m_TimeOffset) * maxMin / 2) + ((maxMin / 2) + m_MinY)) * (randomValue));
+                m_DataBufferY[i] = (((Math.Sin((double)i / (double)n * 2 * Math.PI * 5 + m_TimeOffset) * maxMin / 2) + ((maxMin / 2.0) + m_MinY)) * (randomValue));
 
                 // The phase shifts per sample, not per call: with 10000 samples one refresh moves
                 // it by 0.5 rad and each sample in a frame gets a slightly different shift.

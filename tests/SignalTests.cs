@@ -313,14 +313,14 @@ namespace XChart.Tests
         [Fact]
         public void ValueStoreFillsASineOverTheRangeAndRefreshShiftsIt()
         {
-            ValueStore store = new ValueStore { BufferSize = 100, MinY = -1, MaxY = 1 };
+            ValueStore store = new ValueStore { BufferSize = 100, MinY = 0, MaxY = 9 };
             int changes = 0;
             store.ValueStoreChanged += delegate { changes++; };
             store.InitializeBuffer();
             Assert.Equal(0, store.DataBufferX[0]);
             Assert.Equal(5, store.DataBufferX[50]);
-            Assert.Equal(1, store.DataBufferY[5], 6);
-            Assert.All(store.DataBufferY, y => Assert.InRange(y, -1.0, 1.0));
+            Assert.Equal(9, store.DataBufferY[5], 6);
+            Assert.All(store.DataBufferY, y => Assert.InRange(y, 0.0, 9.0));
 
             double before = store.DataBufferY[50];
             store.RefreshData();
@@ -330,8 +330,8 @@ namespace XChart.Tests
             store.UseRandomValues = true;
             store.MaxY = 10;
             Assert.Equal(2, changes);
-            // Random factors in [0, 1) scale the sine (midline 4, amplitude 5 for -1..10).
-            Assert.Contains(store.DataBufferY.Select((y, i) => y - (Math.Sin(i / 100.0 * 2 * Math.PI * 5) * 5 + 4)), d => Math.Abs(d) > 1e-9);
+            // Random factors in [0, 1) scale the sine (midline 5, amplitude 5 for 0..10).
+            Assert.Contains(store.DataBufferY.Select((y, i) => y - (Math.Sin(i / 100.0 * 2 * Math.PI * 5) * 5 + 5)), d => Math.Abs(d) > 1e-9);
         }
     }
 }
