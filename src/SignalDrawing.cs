@@ -119,6 +119,14 @@ namespace torneTec.Visualization.Instruments.XChart
         }
 
         /// <summary>
+        /// Sets DownsamplingFactor for numberOfItems items shown anew; a downsampling drawing
+        /// overrides it.
+        /// </summary>
+        protected virtual void UpdateDownsamplingFactor(int numberOfItems)
+        {
+        }
+
+        /// <summary>
         /// The slots that numberOfItems source items take in the ring.
         /// </summary>
         protected virtual int DrawingBufferSlots(int numberOfItems)
@@ -133,11 +141,12 @@ namespace torneTec.Visualization.Instruments.XChart
         public SetDataResult ShowItems(double[] xBuffer, double[] yBuffer, double[] zBuffer, int[] color,
             int firstIndexSource, int numberOfItems, SignalUpdateMode updateMode)
         {
+            UpdateDownsamplingFactor(numberOfItems);
             int slots = DrawingBufferSlots(numberOfItems);
             ResizeDrawingBuffer(slots);
             m_FirstIndexDrawingBuffer = 1;
             m_FirstNewIndexDrawingBuffer = 1;
-            m_LastIndexDrawingBuffer = slots;
+            m_LastIndexDrawingBuffer = slots > 0 ? slots : -1;
             m_BufferOverrunOccured = false;
             m_PreviousItemOffset = 0;
             return Update(xBuffer, yBuffer, zBuffer, color, firstIndexSource, numberOfItems, 1, false, updateMode);
@@ -150,6 +159,15 @@ namespace torneTec.Visualization.Instruments.XChart
         public SetDataResult AppendItems(double[] xBuffer, double[] yBuffer, double[] zBuffer, int[] color,
             int firstIndexSource, int numberOfItems)
         {
+            SignalUpdateMode updateMode = SignalUpdateMode.AppendData;
+            if (m_LastIndexDrawingBuffer < 0)
+            {
+                // An empty ring takes the length of the arrays, which are the ring; all it then
+                // shows is new, so it is drawn whole.
+                ResizeDrawingBuffer(DrawingBufferSlots(xBuffer.Length));
+                m_LastIndexDrawingBuffer = 0;
+                updateMode = SignalUpdateMode.NewData;
+            }
             int slots = DrawingBufferSlots(numberOfItems);
             int firstIndexSignal = m_LastIndexDrawingBuffer + 1;
             bool overrun = m_LastIndexDrawingBuffer + slots > m_BufferSizeSignal;
@@ -168,7 +186,7 @@ namespace torneTec.Visualization.Instruments.XChart
                 m_FirstIndexDrawingBuffer = m_LastIndexDrawingBuffer % m_BufferSizeSignal + 1;
             }
             m_FirstNewIndexDrawingBuffer = firstIndexSignal;
-            return Update(xBuffer, yBuffer, zBuffer, color, firstIndexSource, numberOfItems, firstIndexSignal, overrun, SignalUpdateMode.AppendData);
+            return Update(xBuffer, yBuffer, zBuffer, color, firstIndexSource, numberOfItems, firstIndexSignal, overrun, updateMode);
         }
 
         private SetDataResult Update(double[] xBuffer, double[] yBuffer, double[] zBuffer, int[] color, int firstIndexSource,

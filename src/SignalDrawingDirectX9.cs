@@ -86,6 +86,8 @@ namespace torneTec.Visualization.Instruments.XChart
 
     protected override void ResizeDrawingBuffer(int newSize)
     {
+      // A new ring starts a new line: its first pair is a plain end, not a joint.
+      m_AppendThickLine = false;
       DisposeVertexBuffer();
       BufferSizeSignal = newSize;
       CreateVertexBuffer(BufferSizeSignal);
@@ -470,11 +472,12 @@ namespace torneTec.Visualization.Instruments.XChart
       int lastIndexSource = firstIndexSourceBuffer + numberOfNewSourceBufferItems - 1;
       int prevActIndex = 0;
 
-      // Normally the first item only supplies the previous point of the first segment, so the loop
-      // starts one later. With ignoreLastPoint set, the loop starts at the first item, and its
-      // predecessor comes from the wrap.
+      // Normally the first item only supplies the previous point of the first segment, so drawing
+      // starts one later; a new line's first item is still checked, an appended line's was checked
+      // before. With ignoreLastPoint set, the loop starts at the first item, and its predecessor
+      // comes from the wrap.
       int startValue = ignoreLastPoint ? 0 : 1;
-      for (int actIndex = firstIndexSourceBuffer + startValue; actIndex <= lastIndexSource; actIndex++)
+      for (int actIndex = firstIndexSourceBuffer + (appendPoints ? startValue : 0); actIndex <= lastIndexSource; actIndex++)
       {
         // Source indices wrap around the source ring. The first and last bounds shift with
         // actIndex so the position tests below still hold after the wrap.
@@ -515,6 +518,10 @@ namespace torneTec.Visualization.Instruments.XChart
             yMax = actYValue;
             result |= SetDataResult.YDataLimitExceeded;
           }
+        }
+        if (actIndex < firstIndexSourceBuffer + startValue)
+        {
+          continue;
         }
         
         float tmpX = showIndices ? (float)(((double)actIndex - minValueX) * factorX + offsetX) : (float)(((double)xBuffer[actIndex]	- minValueX) * factorX + offsetX);
@@ -675,7 +682,6 @@ namespace torneTec.Visualization.Instruments.XChart
 				// between them fills the area under the curve.
 				actualVertZero = actualVertNormal;
 				actualVertZero.Y = (float)offsetY;
-				actualVertZero.Color = Color.Green.ToArgb();
         vertsStream.Write(actualVertZero);        
       }
       // As in the thin path, the last pair is kept so the wrapped write can start with it.
@@ -838,6 +844,7 @@ namespace torneTec.Visualization.Instruments.XChart
       if (m_PointTexture != null)
       {
         m_DirectXAccess.TextureManager.UnRegisterTexture(m_PointTexture);
+        m_PointTexture = null;
       }
 			if (pointStyle != SignalPointStyle.None)
 			{
@@ -1077,17 +1084,17 @@ namespace torneTec.Visualization.Instruments.XChart
       }
       else
       {
+        if (appendLine)
+        {
+          firstIndexSignal -= startValue;
+          if (firstIndexSignal < 0)
+          {
+            firstIndexSignal = 0;
+          }
+        }
         int numberOfVertices = lastIndexSignal - firstIndexSignal;
         if (numberOfVertices > 0)
         {
-          if (appendLine)
-          {
-            firstIndexSignal -= startValue;
-            if (firstIndexSignal < 0)
-            {
-              firstIndexSignal = 0;
-            }
-          }
           m_DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, firstIndexSignal * 2, numberOfVertices * 2);
         }
       }
@@ -1146,7 +1153,8 @@ namespace torneTec.Visualization.Instruments.XChart
 
     private void DrawSimplePrimitives(int startIndex, int numberOfItems)
     {
-      if (Signal.LineStyle == SignalLineStyle.Direct)
+      // A fill without its strip buffer (downsampled) is drawn as a line too.
+      if (Signal.LineStyle == SignalLineStyle.Direct || (Signal.LineStyle == SignalLineStyle.Fill && !NeedsThickLineResources))
       {
         // A line strip needs at least two vertices, and n vertices give n-1 segments.
         if (numberOfItems > 1)
@@ -1184,7 +1192,7 @@ namespace torneTec.Visualization.Instruments.XChart
       m_DirectXAccess = null;
     }
 
-    bool NeedsThinLineResources
+    protected virtual bool NeedsThinLineResources
     {
       get
       {
@@ -1194,7 +1202,7 @@ namespace torneTec.Visualization.Instruments.XChart
         return ((Signal.LineStyle == SignalLineStyle.Direct && Signal.LineWidth == 1) || !(Signal.PointStyle == SignalPointStyle.None));
       }
     }
-    bool NeedsThickLineResources
+    protected virtual bool NeedsThickLineResources
     {
       get 
       {

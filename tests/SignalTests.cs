@@ -114,6 +114,14 @@ namespace XChart.Tests
                     Assert.Equal(4f, Math.Abs(pairs[2 * i].Y - pairs[2 * i + 1].Y), 3);
                     Assert.Equal(249 - 5 * 19.9, (pairs[2 * i].Y + pairs[2 * i + 1].Y) / 2, 3);
                 }
+
+                // Shown again (here for a new colour), the first pair stays square to its segment.
+                chart.Y[4] = 9;
+                chart.SetData();
+                chart.Signal.Color = Color.Red;
+                pairs = chart.Draw().Single().Vertices<ColoredVertex>();
+                Assert.Equal(pairs[0].X, pairs[1].X, 3);
+                Assert.Equal(4f, Math.Abs(pairs[0].Y - pairs[1].Y), 3);
             }
         }
 
@@ -131,6 +139,7 @@ namespace XChart.Tests
                     AssertAt(pairs[2 * i], chart.X[i], chart.Y[i]);
                     AssertAt(pairs[2 * i + 1], chart.X[i], 0);
                 }
+                Assert.All(pairs, v => Assert.Equal(Color.Blue.ToArgb(), v.Color));
             }
         }
 
@@ -148,6 +157,12 @@ namespace XChart.Tests
                 Assert.Equal(9, points.Texture.GetSurfaceLevel(0).Description.Width);
                 Assert.Equal(TextureFilter.Anisotropic, chart.Chart.Device.GetSamplerState(0, SamplerState.MinFilter));
 
+                // The texture is shared: points switched off and on again release only their own hold.
+                Texture shared = chart.Chart.Chart.DirectXAccess.TextureManager.RegisterPointTexture(SignalPointStyle.Diamond, 9);
+                chart.Signal.PointStyle = SignalPointStyle.None;
+                chart.Signal.PointStyle = SignalPointStyle.Diamond;
+                Assert.Equal(2, ((ChartImageInfo)shared.Tag).RefCount);
+
                 chart.Signal.PointImagePath = ElementLookTests.ImageFile(12, 12);
                 chart.Signal.PointStyle = SignalPointStyle.UserDefined;
                 points = chart.Draw().Single();
@@ -161,7 +176,10 @@ namespace XChart.Tests
         {
             using (SignalChart chart = new SignalChart())
             {
-                chart.SetData();
+                // Empty data show nothing; appending to them fills a ring as long as the arrays.
+                chart.Signal.SetData(new double[0], new double[0], new double[0], new int[0]);
+                Assert.Empty(chart.Draw());
+                chart.Append(5);
                 chart.AppendTwo();
 
                 DrawRecord[] draws = chart.Draw();
@@ -204,13 +222,25 @@ namespace XChart.Tests
                 ColoredVertex[] head = draws[1].Vertices<ColoredVertex>();
                 Assert.Equal(6, head.Length);
                 Assert.Equal(50 + 6 * 29.9, (head[4].X + head[5].X) / 2, 3);
+
+                // Add-only drawing reaches from two slots back to the new item.
+                chart.Signal.DrawOnlyNewPointsIfPossible = true;
+                chart.X[2] = 7;
+                chart.Chart.Form.Show();
+                chart.Chart.Device.ClearRecords();
+                chart.Append(1);
+                ColoredVertex[] added = chart.Chart.Device.Draws.Single().Vertices<ColoredVertex>();
+                Assert.Equal(6, added.Length);
+                Assert.Equal(50 + 7 * 29.9, (added[4].X + added[5].X) / 2, 3);
             }
         }
 
-        [Fact]
-        public void ExtremeValuesAreReportedOnlyWhileChecked()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(4)]
+        public void ExtremeValuesAreReportedOnlyWhileChecked(int lineWidth)
         {
-            using (SignalChart chart = new SignalChart())
+            using (SignalChart chart = new SignalChart(s => s.LineWidth = lineWidth))
             {
                 Assert.Equal(SetDataResult.OK, chart.SetData());
                 Assert.Equal(double.MaxValue, chart.Signal.Statistics.YMin);
@@ -267,20 +297,30 @@ namespace XChart.Tests
                 ColoredVertex[] head = draws[1].Vertices<ColoredVertex>();
                 AssertAt(head[0], 4, 2);
                 AssertAt(head[2], 5, 1);
+
+                // A signal two pixels wide takes two items an interval; a fill is drawn as the line too.
+                chart.Signal.LineStyle = SignalLineStyle.Fill;
+                chart.Signal.Position = new Rectangle(50, 50, 2, 200);
+                line = chart.Draw().Single();
+                Assert.Equal(PrimitiveType.LineStrip, line.PrimitiveType);
+                points = line.Vertices<ColoredVertex>();
+                Assert.Equal(4, points.Length);
+                AssertAt(points[2], 3, 8);
+                AssertAt(points[3], 4, 2);
             }
         }
 
         [Fact]
         public void ValueStoreFillsASineOverTheRangeAndRefreshShiftsIt()
         {
-            ValueStore store = new ValueStore { BufferSize = 100, MinY = -1, MaxY = 1 };
+            ValueStore store = new ValueStore { BufferSize = 100, MinY = 0, MaxY = 9 };
             int changes = 0;
             store.ValueStoreChanged += delegate { changes++; };
             store.InitializeBuffer();
             Assert.Equal(0, store.DataBufferX[0]);
             Assert.Equal(5, store.DataBufferX[50]);
-            Assert.Equal(1, store.DataBufferY[5], 6);
-            Assert.All(store.DataBufferY, y => Assert.InRange(y, -1.0, 1.0));
+            Assert.Equal(9, store.DataBufferY[5], 6);
+            Assert.All(store.DataBufferY, y => Assert.InRange(y, 0.0, 9.0));
 
             double before = store.DataBufferY[50];
             store.RefreshData();
@@ -290,8 +330,8 @@ namespace XChart.Tests
             store.UseRandomValues = true;
             store.MaxY = 10;
             Assert.Equal(2, changes);
-            // Random factors in [0, 1) scale the sine (midline 4, amplitude 5 for -1..10).
-            Assert.Contains(store.DataBufferY.Select((y, i) => y - (Math.Sin(i / 100.0 * 2 * Math.PI * 5) * 5 + 4)), d => Math.Abs(d) > 1e-9);
+            // Random factors in [0, 1) scale the sine (midline 5, amplitude 5 for 0..10).
+            Assert.Contains(store.DataBufferY.Select((y, i) => y - (Math.Sin(i / 100.0 * 2 * Math.PI * 5) * 5 + 5)), d => Math.Abs(d) > 1e-9);
         }
     }
 }
