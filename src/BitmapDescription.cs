@@ -23,7 +23,15 @@ namespace torneTec.Visualization.Instruments.XChart
         public bool ImageDrawingEnabled
         {
             get { return m_ImageDrawingEnabled; }
-            set { m_ImageDrawingEnabled = value; m_Owner.Update(); }
+            set
+            {
+                m_ImageDrawingEnabled = value;
+                if (value && m_Owner.Drawing != null)
+                {
+                    m_Owner.Drawing.UpdateImage();
+                }
+                m_Owner.Update();
+            }
         }
 
         /// <summary>

@@ -465,8 +465,8 @@ namespace torneTec.Visualization.Instruments.XChart
         // image semi transparent
         if(BaseStyle.Image.ImageTransparency < 255)
         {
-          // Sets texture-stage alpha to texture alpha times the transparency factor. These states
-          // are not reset afterwards, so later textured draws keep them.
+          // Sets texture-stage alpha to texture alpha times the transparency factor; the factor is
+          // set back to opaque after the draw, so later textured draws keep their own alpha.
           m_DirectXAccess.Device.SetRenderState(RenderState.TextureFactor, Color.FromArgb(BaseStyle.Image.ImageTransparency, Color.Black).ToArgb());
           m_DirectXAccess.Device.SetTextureStageState(0, TextureStage.AlphaArg1, (int)TextureArgument.TFactor);
           m_DirectXAccess.Device.SetTextureStageState(0, TextureStage.AlphaArg2, (int)TextureArgument.Texture);
@@ -478,6 +478,7 @@ namespace torneTec.Visualization.Instruments.XChart
         m_DirectXAccess.Device.SetTexture(0, m_Texture);
         // The image is drawn before the background, so the background colour is blended over it.
         m_DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
+        m_DirectXAccess.Device.SetRenderState(RenderState.TextureFactor, Color.White.ToArgb());
       }
 
       //Draw Color Background

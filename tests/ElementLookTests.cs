@@ -74,6 +74,15 @@ namespace XChart.Tests
                 Assert.All(quad, v => Assert.Equal(Color.Green.ToArgb(), v.Color));
                 Assert.Equal(128, Color.FromArgb(draws[0].GetRenderState<int>(RenderState.TextureFactor)).A);
                 Assert.Equal((int)TextureOperation.Modulate, chart.Device.GetTextureStageState(0, TextureStage.AlphaOperation));
+
+                // A later image is drawn opaque, and is drawn when enabled after its file was named.
+                IconElement opaque = new IconElement();
+                opaque.BaseStyle.Image.ResourceIdentifier = ImageFile(8, 4);
+                chart.Add(opaque, new Rectangle(30, 0, 20, 10));
+                opaque.BaseStyle.Image.ImageDrawingEnabled = true;
+                DrawRecord later = chart.Draw().Draws[2];
+                Assert.NotNull(later.Texture);
+                Assert.Equal(255, Color.FromArgb(later.GetRenderState<int>(RenderState.TextureFactor)).A);
             }
         }
 
