@@ -38,8 +38,7 @@ namespace torneTec.Visualization.Instruments.XChart
             }
 
             /// <summary>
-            /// The font manager takes the font over and disposes it once no element uses it. The
-            /// tick spacing follows the label size, so a new font sets new ticks.
+            /// The tick spacing follows the label size, so a new font sets new ticks.
             /// </summary>
             public Font LabelFont
             {
@@ -55,9 +54,6 @@ namespace torneTec.Visualization.Instruments.XChart
                 }
             }
 
-            /// <summary>
-            /// The font manager takes the font over and disposes it once no element uses it.
-            /// </summary>
             public Font AnnotationFont
             {
                 get { return m_AnnotationFont; }

@@ -161,15 +161,14 @@ namespace torneTec.Visualization.Instruments.XChart
         returnFont = GetFont(m_DirectXAccess.Device, gdiFontToRegister, m_FontQuality);
         returnFont.Tag = 1; //the 1 reference
         m_DxFontList.Add(returnFont);
-        // The GDI font is stored and later disposed by this manager, which takes ownership of the
-        // caller's font.
+        // The GDI font is only kept for matching; it stays the caller's.
         m_GdiFontList.Add(gdiFontToRegister);
       }
       return returnFont;
     }
 
     /// <summary>
-    /// Unregisters a Direct3d font by decreasing the reference counter and disposing the D3D Font and the Gui font.
+    /// Unregisters a Direct3d font by decreasing the reference counter and disposing the D3D Font.
     /// </summary>
     /// <param name="dxFontToUnregister">The font.</param>
     public void UnregisterFont(SlimDX.Direct3D9.Font dxFontToUnregister)
@@ -193,9 +192,6 @@ namespace torneTec.Visualization.Instruments.XChart
             dxFontToUnregister = null;
             gdiFont = m_GdiFontList[i];
             m_GdiFontList.Remove(gdiFont);
-            // The GDI font given to RegisterFont is disposed here, so callers must not use it
-            // after the last unregister.
-            gdiFont.Dispose();
             gdiFont = null;
           }
           break;
@@ -274,7 +270,7 @@ namespace torneTec.Visualization.Instruments.XChart
     }
 
     /// <summary>
-    /// Disposes both the Direct3D fonts and the GDI fonts; the lists become null afterwards.
+    /// Disposes the Direct3D fonts, not the callers' GDI fonts; the lists become null afterwards.
     /// </summary>
     public void Dispose()
     {
@@ -284,7 +280,6 @@ namespace torneTec.Visualization.Instruments.XChart
         {
           m_DxFontList[i].Dispose();
           m_DxFontList[i] = null;
-          m_GdiFontList[i].Dispose();
           m_GdiFontList[i] = null;
         }
         m_DxFontList.Clear();

@@ -20,9 +20,6 @@ namespace torneTec.Visualization.Instruments.XChart
             set { m_Text = value; Invalidate(); }
         }
 
-        /// <summary>
-        /// The font manager takes the font over and disposes it once no element uses it.
-        /// </summary>
         public Font Font
         {
             get { return m_Font; }

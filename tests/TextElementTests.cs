@@ -32,11 +32,16 @@ namespace XChart.Tests
             using (TestChart chart = new TestChart())
             {
                 TextElement text = chart.Add(new TextElement { Text = "Hello" }, new Rectangle(10, 10, 100, 30));
+                System.Drawing.Font first = text.Font;
                 D3DFont old = chart.Draw().Strings.Single().Font;
                 text.Font = new System.Drawing.Font(FontFamily.GenericSansSerif, 30f, GraphicsUnit.Pixel);
                 D3DFont drawn = chart.Draw().Strings.Single().Font;
                 Assert.True(old.IsDisposed);
                 Assert.Equal(text.Font.Height, drawn.Description.Height);
+
+                // The element's font is not disposed under it: switching back draws with it again.
+                text.Font = first;
+                Assert.Equal(first.Height, chart.Draw().Strings.Single().Font.Description.Height);
             }
         }
 
