@@ -53,18 +53,24 @@ namespace torneTec.Visualization.Instruments.XChart
 
             ContainerElement ce = (ContainerElement)this.BaseElement;
             Device device = ce.DirectXAccess.Device;
+            bool outerClipping = device.GetRenderState<bool>(RenderState.ScissorTestEnable);
+            Rectangle outerScissorRect = device.ScissorRect;
 
             if (ce.ClippingEnabled)
             {
                 // Position is in chart-container coordinates. The client offset moves it into the
                 // coordinates the device scissor uses. Intersecting with the client area keeps the
-                // clip inside the chart.
+                // clip inside the chart, and with an outer container's clip inside that one.
                 Rectangle scissorRect = ce.Position;
                 Point offset = ce.ChartContainer.GetClientOffset(null, true);
                 scissorRect.Offset(-offset.X, -offset.Y);
                 scissorRect = Rectangle.Intersect(scissorRect, ce.ChartClientPosition);
-                // If the clip rectangle is empty, scissoring is not switched on and the children
-                // draw unclipped.
+                if (outerClipping)
+                {
+                    scissorRect = Rectangle.Intersect(scissorRect, outerScissorRect);
+                }
+                // If the clip rectangle is empty, the scissor is left as it is and the children
+                // draw under the outer clip, if any.
                 if (!scissorRect.IsEmpty)
                 {
                     device.ScissorRect = scissorRect;
@@ -88,7 +94,9 @@ namespace torneTec.Visualization.Instruments.XChart
 
             if (ce.ClippingEnabled)
             {
-                device.SetRenderState(RenderState.ScissorTestEnable, false);
+                // The outer clip, if any, holds again for what follows.
+                device.ScissorRect = outerScissorRect;
+                device.SetRenderState(RenderState.ScissorTestEnable, outerClipping);
             }
         }
     }

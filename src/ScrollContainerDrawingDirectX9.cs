@@ -23,9 +23,11 @@ namespace torneTec.Visualization.Instruments.XChart
 
 			if (sc.ClippingEnabled)
 			{
-				// Position is used as the scissor rectangle directly, with no client-offset
-				// adjustment.
-				device.ScissorRect = sc.Position;
+				// The client offset moves Position into the coordinates the device scissor uses.
+				Rectangle scissorRect = sc.Position;
+				Point offset = sc.ChartContainer.GetClientOffset(null, true);
+				scissorRect.Offset(-offset.X, -offset.Y);
+				device.ScissorRect = scissorRect;
 				device.SetRenderState(SlimDX.Direct3D9.RenderState.ScissorTestEnable, true);
 			}
 

@@ -8,24 +8,41 @@ namespace XChart.Tests
 {
     public class ContainerTests
     {
+        /// <summary>
+        /// An element that notes the scissor in force when it is drawn (empty when scissoring is off).
+        /// </summary>
+        sealed class ScissorProbe : LayoutManager
+        {
+            public Rectangle Scissor;
+
+            public override void Draw(Rectangle rect, UpdateReason updateReason)
+            {
+                Device device = ChartContainer.DirectXAccess.Device;
+                Scissor = device.GetRenderState<bool>(RenderState.ScissorTestEnable) ? device.ScissorRect : Rectangle.Empty;
+                base.Draw(rect, updateReason);
+            }
+        }
+
         [Fact]
         public void ChildrenAreTranslatedAndClippedToTheirContainers()
         {
             using (TestChart chart = new TestChart())
             {
-                ContainerElement outer = chart.Add(new ContainerElement(), new Rectangle(100, 50, 200, 100));
-                ContainerElement inner = new ContainerElement { Position = new Rectangle(10, 10, 50, 50), ClippingEnabled = true };
+                ContainerElement outer = chart.Add(new ContainerElement { ClippingEnabled = true }, new Rectangle(100, 50, 200, 100));
+                ContainerElement inner = new ContainerElement { Position = new Rectangle(180, 10, 50, 50), ClippingEnabled = true };
                 outer.VisualElements.Add(inner);
-                LayoutManager child = new LayoutManager { Position = new Rectangle(5, 5, 20, 20) };
+                ScissorProbe child = new ScissorProbe { Position = new Rectangle(5, 5, 20, 20) };
                 inner.VisualElements.Add(child);
-                child.BaseStyle.BackColor = Color.Red;
+                ScissorProbe sibling = new ScissorProbe { Position = new Rectangle(0, 0, 10, 10) };
+                outer.VisualElements.Add(sibling);
 
                 Device device = chart.Draw();
-                DrawRecord childDraw = device.Draws.Last();
-                Assert.Equal(110f, childDraw.World.M41);
+                DrawRecord childDraw = device.Draws[2];
+                Assert.Equal(280f, childDraw.World.M41);
                 Assert.Equal(60f, childDraw.World.M42);
-                Assert.True(childDraw.GetRenderState<bool>(RenderState.ScissorTestEnable));
-                Assert.Equal(new Rectangle(110, 60, 50, 50), device.ScissorRect);
+                // The child is clipped to the overlap of both containers, the sibling to the outer one.
+                Assert.Equal(new Rectangle(280, 60, 20, 50), child.Scissor);
+                Assert.Equal(new Rectangle(100, 50, 200, 100), sibling.Scissor);
                 Assert.False(device.GetRenderState<bool>(RenderState.ScissorTestEnable));
                 Assert.Equal(0f, device.GetTransform(TransformState.World).M41);
             }
@@ -36,7 +53,9 @@ namespace XChart.Tests
         {
             using (TestChart chart = new TestChart())
             {
-                ScrollContainer scroll = chart.Add(new ScrollContainer { ClippingEnabled = true }, new Rectangle(100, 50, 80, 40));
+                ContainerElement parent = chart.Add(new ContainerElement(), new Rectangle(90, 40, 200, 100));
+                ScrollContainer scroll = new ScrollContainer { ClippingEnabled = true, Position = new Rectangle(10, 10, 80, 40) };
+                parent.VisualElements.Add(scroll);
                 LayoutManager child = new LayoutManager { Position = new Rectangle(40, 0, 10, 10) };
                 scroll.VisualElements.Add(child);
                 scroll.ViewRectangle = new Rectangle(40, 0, 80, 40);
@@ -49,7 +68,7 @@ namespace XChart.Tests
                 // A partial draw reaches the child through the view: only x 100..110 of the window.
                 device.ClearRecords();
                 chart.Chart.DrawImmediately(new Rectangle(100, 50, 5, 5), UpdateReason.Draw_Invalide, true, false);
-                Assert.Equal(2, device.Draws.Count);
+                Assert.Equal(3, device.Draws.Count);
             }
         }
 
