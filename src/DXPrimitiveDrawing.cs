@@ -107,21 +107,16 @@ namespace torneTec.Visualization.Instruments.XChart
         /// <param name="color">The color.</param>
         public static void DrawLine(Device device, int x1, int y1, int x2, int y2, Color color)
         {
-            // Shifts the start point up and left by one pixel, while the end point is not shifted.
-            x1--;
-            y1--;
-
             int c = color.ToArgb();
 
             int i = 0;
             int j = 0;
 
             // Horizontal and vertical lines are extended by one pixel at the end so the last pixel
-            // is also drawn; diagonal lines are not extended. The start is already shifted, so it
-            // is compared one pixel up and left of the end.
-            if (y1 + 1 == y2)
+            // is also drawn; diagonal lines are not extended.
+            if (y1 == y2)
                 i = 1;
-            else if (x1 + 1 == x2)
+            else if (x1 == x2)
                 j = 1;
 
             m_Verts[0].X = x1;

@@ -37,10 +37,9 @@ namespace torneTec.Visualization.Instruments.XChart
       color = Math.Min(255, 255 - 76 - deltaBrightness);
       DXPrimitiveDrawing.DrawLine(device, 2, 1, width - 3, 1, Color.FromArgb(transparency, color, color, color));
 
-      // Integer division happens before conversion to double, so the step is a whole number; for
-      // height 21 it is 56 / 7 = 8. A height that makes the divisor zero (tenPercentHeight of 3)
-      // throws DivideByZeroException.
-      double step = 56 / ((tenPercentHeight - 1) - 2);
+      // A fractional step; for height 21 it is 56 / 7 = 8. For heights 7 and 8 the divisor is zero
+      // and the step infinite, but the single row is drawn before the step is taken.
+      double step = 56.0 / ((tenPercentHeight - 1) - 2);
       double currcolorDouble = Math.Max(0, 255 - 108 - deltaBrightness);
       currcolorDouble = Math.Min(255, 255 - 108 - deltaBrightness);
       // Upper gradient: rows 2 to tenPercentHeight - 1, each darker by step than the one above.
@@ -51,9 +50,8 @@ namespace torneTec.Visualization.Instruments.XChart
 
       }
 
-      // Also integer division; for height 21 the divisor is 28, so the step is 0 and the lower
-      // part is one flat shade.
-      step = 19 / ((height - 3) + tenPercentHeight);
+      // Also fractional; for height 21 it is 19 / 28, so the lower part darkens gently.
+      step = 19.0 / ((height - 3) + tenPercentHeight);
       currcolorDouble = Math.Max(0, 255 - 185 - deltaBrightness);
       currcolorDouble = Math.Min(255, 255 - 185 - deltaBrightness);
 

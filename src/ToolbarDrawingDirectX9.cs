@@ -33,13 +33,18 @@ namespace torneTec.Visualization.Instruments.XChart
                 // The old texture must be released before it is replaced, or each render leaks a
                 // device texture.
                 m_Texture.Dispose();
+                m_Texture = null;
+            }
+
+            // The snapshot is sized to Position: nothing to draw until the toolbar has a size.
+            if (m_Toolbar.Position.Width <= 0 || m_Toolbar.Position.Height <= 0)
+            {
+                return;
             }
 
             Bitmap bmp = null;
             
             bmp = new Bitmap(m_Toolbar.Position.Width, m_Toolbar.Position.Height);
-            // Snapshot is sized to Position, so a zero width or height makes the Bitmap
-            // constructor throw.
             m_Toolbar.ToolbarControl.DrawToBitmap(bmp, new Rectangle(0, 0, m_Toolbar.Position.Width, m_Toolbar.Position.Height));
             
             // create new texture from new bmp...

@@ -49,7 +49,7 @@ namespace XChart.Tests
         }
 
         [Fact]
-        public void LinesShiftTheStartAndExtendStraightLinesByOnePixel()
+        public void LinesExtendStraightLinesByOnePixel()
         {
             using (TestChart chart = new TestChart())
             {
@@ -64,9 +64,9 @@ namespace XChart.Tests
                 device.EndScene();
 
                 Assert.All(device.Draws, d => Assert.Equal(PrimitiveType.LineList, d.PrimitiveType));
-                Assert.Equal(new[] { P(9, 19), P(51, 20) }, Points(device.Draws[0]));
-                Assert.Equal(new[] { P(9, 19), P(10, 51) }, Points(device.Draws[1]));
-                Assert.Equal(new[] { P(9, 19), P(50, 60) }, Points(device.Draws[2]));
+                Assert.Equal(new[] { P(10, 20), P(51, 20) }, Points(device.Draws[0]));
+                Assert.Equal(new[] { P(10, 20), P(10, 51) }, Points(device.Draws[1]));
+                Assert.Equal(new[] { P(10, 20), P(50, 60) }, Points(device.Draws[2]));
                 Assert.Equal(new[] { P(10, 20), P(51, 20) }, Points(device.Draws[3]));
                 Assert.Equal(new[] { P(10, 20), P(50, 60) }, Points(device.Draws[4]));
             }

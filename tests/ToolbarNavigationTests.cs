@@ -30,7 +30,11 @@ namespace XChart.Tests
         {
             using (TestChart chart = new TestChart())
             {
-                chart.Add(new ChartToolbar(new ToolStrip()), new Rectangle(20, 10, 120, 24));
+                // Added before it has a size, it draws nothing until it gets one.
+                ChartToolbar toolbar = new ChartToolbar(new ToolStrip());
+                chart.Chart.VisualElements.Add(toolbar);
+                Assert.Empty(chart.Draw().Draws);
+                toolbar.Position = new Rectangle(20, 10, 120, 24);
                 DrawRecord quad = Quad(chart.Draw());
 
                 // DrawTexture(Rectangle) moves the quad up and left by one pixel.
@@ -99,20 +103,26 @@ namespace XChart.Tests
                 AssertThumb(thumbs[new Point(left - Navigationbar.ThumbWidth, top)], Navigationbar.ThumbWidth, true, false);
                 AssertThumb(thumbs[new Point(right, top)], Navigationbar.ThumbWidth, false, true);
                 AssertThumb(thumbs[new Point(left, top)], right - left, true, true);
+
+                // A bar 8 pixels high draws its thumbs too.
+                bar.Position = new Rectangle(10, 40, 200, 8);
+                Assert.NotEmpty(chart.Draw().Draws);
             }
         }
 
-        // Lines lie within the thumb (DrawLine starts one pixel up and left) in the bar's alpha;
+        // Lines lie within the thumb in the bar's alpha, the lower gradient darkens downwards;
         // the dark outer side edges show only where the thumb is closed.
         static void AssertThumb(ColoredVertex[] vertices, int width, bool leftEdge, bool rightEdge)
         {
             const int height = 21;
             Assert.All(vertices, v =>
             {
-                Assert.InRange(v.X, -1, width);
-                Assert.InRange(v.Y, -1, height);
+                Assert.InRange(v.X, 0, width);
+                Assert.InRange(v.Y, 0, height);
                 Assert.Equal(128, Color.FromArgb(v.Color).A);
             });
+            Func<int, int> row = y => Color.FromArgb(vertices.First(v => v.Y == y).Color).R;
+            Assert.True(row(18) < row(10));
             var dark = vertices.Where(v => Color.FromArgb(v.Color).R == 35).ToArray();
             var edges = Enumerable.Range(0, dark.Length / 2)
                 .Where(i => Math.Abs(dark[2 * i].Y - dark[2 * i + 1].Y) > height / 2)
