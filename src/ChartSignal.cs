@@ -217,6 +217,7 @@ namespace torneTec.Visualization.Instruments.XChart
             m_ColorBuffer = color;
             int firstIndexSource = m_NextSourceIndex;
             m_NextSourceIndex = (m_NextSourceIndex + numberOfNewItems) % xBuffer.Length;
+            m_VisibleItems = Math.Min(m_VisibleItems + numberOfNewItems, xBuffer.Length);
             if (SignalDrawing == null)
             {
                 return SetDataResult.OK;

@@ -20,13 +20,18 @@ namespace torneTec.Visualization.Instruments.XChart
 
 			ScrollContainer sc = (ScrollContainer)this.BaseElement;
 			Device device = sc.DirectXAccess.Device;
+			bool outerClipping = device.GetRenderState<bool>(RenderState.ScissorTestEnable);
+			Rectangle outerScissorRect = device.ScissorRect;
 
 			if (sc.ClippingEnabled)
 			{
-				// The client offset moves Position into the coordinates the device scissor uses.
+				// The client offset moves Position into the coordinates the device scissor uses;
+				// an outer container's clip keeps it inside that one.
 				Rectangle scissorRect = sc.Position;
 				Point offset = sc.ChartContainer.GetClientOffset(null, true);
 				scissorRect.Offset(-offset.X, -offset.Y);
+				if (outerClipping)
+					scissorRect = Rectangle.Intersect(scissorRect, outerScissorRect);
 				device.ScissorRect = scissorRect;
 				device.SetRenderState(SlimDX.Direct3D9.RenderState.ScissorTestEnable, true);
 			}
@@ -43,7 +48,9 @@ namespace torneTec.Visualization.Instruments.XChart
 
 			if (sc.ClippingEnabled)
 			{
-				device.SetRenderState(SlimDX.Direct3D9.RenderState.ScissorTestEnable, false);
+				// The outer clip, if any, holds again for what follows.
+				device.ScissorRect = outerScissorRect;
+				device.SetRenderState(SlimDX.Direct3D9.RenderState.ScissorTestEnable, outerClipping);
 			}
 		}
 	}

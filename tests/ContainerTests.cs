@@ -53,21 +53,24 @@ namespace XChart.Tests
         {
             using (TestChart chart = new TestChart())
             {
-                ContainerElement parent = chart.Add(new ContainerElement(), new Rectangle(90, 40, 200, 100));
-                ScrollContainer scroll = new ScrollContainer { ClippingEnabled = true, Position = new Rectangle(10, 10, 80, 40) };
+                ContainerElement parent = chart.Add(new ContainerElement { ClippingEnabled = true }, new Rectangle(90, 40, 200, 100));
+                ScrollContainer scroll = new ScrollContainer { ClippingEnabled = true, Position = new Rectangle(150, 10, 80, 40) };
                 parent.VisualElements.Add(scroll);
-                LayoutManager child = new LayoutManager { Position = new Rectangle(40, 0, 10, 10) };
+                ScissorProbe child = new ScissorProbe { Position = new Rectangle(40, 0, 10, 10) };
                 scroll.VisualElements.Add(child);
+                ScissorProbe sibling = new ScissorProbe { Position = new Rectangle(0, 0, 10, 10) };
+                parent.VisualElements.Add(sibling);
                 scroll.ViewRectangle = new Rectangle(40, 0, 80, 40);
 
                 Device device = chart.Draw();
-                Assert.Equal(60f, device.Draws.Last().World.M41);
-                Assert.True(device.Draws.Last().GetRenderState<bool>(RenderState.ScissorTestEnable));
-                Assert.Equal(new Rectangle(100, 50, 80, 40), device.ScissorRect);
+                Assert.Equal(200f, device.Draws[2].World.M41);
+                // The child is clipped to the overlap with the parent's clip, which holds again after the scroll container.
+                Assert.Equal(new Rectangle(240, 50, 50, 40), child.Scissor);
+                Assert.Equal(new Rectangle(90, 40, 200, 100), sibling.Scissor);
 
-                // A partial draw reaches the child through the view: only x 100..110 of the window.
+                // A partial draw reaches the child through the view: only x 240..250 of the window.
                 device.ClearRecords();
-                chart.Chart.DrawImmediately(new Rectangle(100, 50, 5, 5), UpdateReason.Draw_Invalide, true, false);
+                chart.Chart.DrawImmediately(new Rectangle(240, 50, 5, 5), UpdateReason.Draw_Invalide, true, false);
                 Assert.Equal(3, device.Draws.Count);
             }
         }

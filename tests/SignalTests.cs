@@ -205,6 +205,15 @@ namespace XChart.Tests
                 Assert.Equal(2, added.StartVertex);
                 Assert.Empty(chart.Chart.Device.Clears);
                 AssertAt(added.Vertices<ColoredVertex>()[1], 7, 3);
+
+                // A new scaling shows every item appended so far, at most the arrays' length.
+                chart.Signal.XAxis.MaxValue = 20;
+                ColoredVertex[] shown = chart.Draw().Single().Vertices<ColoredVertex>();
+                Assert.Equal(5, shown.Length);
+                for (int i = 0; i < shown.Length; i++)
+                {
+                    Assert.Equal(50 + (i + 3) * 14.95, shown[i].X, 3);
+                }
             }
         }
 
