@@ -359,8 +359,8 @@ namespace torneTec.Visualization.Instruments.XChart {
             if (axisStyle.DrawScale)
                 this.DrawLines(Axis);
 
-            // Draw text
-            if (axisStyle.DrawLabels)
+            // Draw text: DrawLabels also draws the caption
+            if (axisStyle.DrawLabels || axisStyle.DrawAnnotation)
             {
                 // The world translation (M41, M42) turns the axis position into device coordinates
                 // for the scissor rectangle.

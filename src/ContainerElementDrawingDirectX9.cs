@@ -69,12 +69,16 @@ namespace torneTec.Visualization.Instruments.XChart
                 {
                     scissorRect = Rectangle.Intersect(scissorRect, outerScissorRect);
                 }
-                // If the clip rectangle is empty, the scissor is left as it is and the children
-                // draw under the outer clip, if any.
+                // If the clip rectangle is empty, nothing of the container can be seen, so its
+                // children are not drawn.
                 if (!scissorRect.IsEmpty)
                 {
                     device.ScissorRect = scissorRect;
                     device.SetRenderState(RenderState.ScissorTestEnable, true);
+                }
+                else
+                {
+                    return;
                 }
             }
 

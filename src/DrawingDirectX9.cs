@@ -211,10 +211,10 @@ namespace torneTec.Visualization.Instruments.XChart
         CreateVertexBufferPositionColor();
       }
 
-      // NoOverwrite on a dynamic buffer avoids waiting for the GPU; this is only correct while the
-      // GPU is not still reading the old vertices.
+      // Discard on a dynamic buffer gives fresh memory, so the GPU may still read the old vertices;
+      // derived drawings write their own vertices after these in the same Render.
       DataStream dataStream = m_VertexBufferPositionColor.Lock(0,
-         m_cVertexCountPositionColorBaseDrawing * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
+         m_cVertexCountPositionColorBaseDrawing * DirectXAccess.SizeofColoredVertex, LockFlags.Discard);
 
       if(dataStream != null)
       {
@@ -293,7 +293,7 @@ namespace torneTec.Visualization.Instruments.XChart
       }
 
       DataStream dataStream = m_VertexBufferPositionColorTexture.Lock(0,
-         DirectXAccess.SizeofColoredTexturedVertex * m_cVertexCountPositionColorTexture, LockFlags.NoOverwrite);
+         DirectXAccess.SizeofColoredTexturedVertex * m_cVertexCountPositionColorTexture, LockFlags.Discard);
 
       if(dataStream != null)
       {
@@ -459,6 +459,13 @@ namespace torneTec.Visualization.Instruments.XChart
         return;
       }
 
+      //Draw Color Background
+      m_DirectXAccess.SetVertexDeclarationPositionColor();
+      m_DirectXAccess.Device.SetStreamSource(0, m_VertexBufferPositionColor, 0, DirectXAccess.SizeofColoredVertex);
+      // Unbinds the texture so the background takes only the vertex colour.
+      m_DirectXAccess.Device.SetTexture(0, null);
+      m_DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
+
       //Draw Image
       if(BaseStyle.Image.ImageDrawingEnabled)
       {
@@ -476,17 +483,15 @@ namespace torneTec.Visualization.Instruments.XChart
         m_DirectXAccess.SetVertexDeclarationPositionColorTexture();
         m_DirectXAccess.Device.SetStreamSource(0, m_VertexBufferPositionColorTexture, 0, DirectXAccess.SizeofColoredTexturedVertex);
         m_DirectXAccess.Device.SetTexture(0, m_Texture);
-        // The image is drawn before the background, so the background colour is blended over it.
+        // The image is drawn over the background, so an opaque background does not hide it.
         m_DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
         m_DirectXAccess.Device.SetRenderState(RenderState.TextureFactor, Color.White.ToArgb());
-      }
 
-      //Draw Color Background
-      m_DirectXAccess.SetVertexDeclarationPositionColor();
-      m_DirectXAccess.Device.SetStreamSource(0, m_VertexBufferPositionColor, 0, DirectXAccess.SizeofColoredVertex);
-      // Unbinds the texture so the background takes only the vertex colour.
-      m_DirectXAccess.Device.SetTexture(0, null);
-      m_DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
+        // The border is drawn from the coloured buffer again, without the texture.
+        m_DirectXAccess.SetVertexDeclarationPositionColor();
+        m_DirectXAccess.Device.SetStreamSource(0, m_VertexBufferPositionColor, 0, DirectXAccess.SizeofColoredVertex);
+        m_DirectXAccess.Device.SetTexture(0, null);
+      }
 
       if(BaseStyle.BorderDrawingEnabled)
       {

@@ -131,6 +131,8 @@ namespace torneTec.Visualization.Instruments.XChart
 
       if(bufferCount <= 0)
       {
+        // No grid lines are left to draw.
+        m_CurrentPrimitiveCount = 0;
         return;
       }
 
@@ -143,7 +145,8 @@ namespace torneTec.Visualization.Instruments.XChart
         ResizeVertexBufferIfNecessary(bufferCount);
       }
 
-      DataStream dataStream = m_VertexBuffer.Lock(0, bufferCount * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
+      // Every line is written anew, so the old contents are discarded.
+      DataStream dataStream = m_VertexBuffer.Lock(0, bufferCount * DirectXAccess.SizeofColoredVertex, LockFlags.Discard);
 
       if(dataStream != null)
       {

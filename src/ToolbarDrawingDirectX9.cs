@@ -45,14 +45,19 @@ namespace torneTec.Visualization.Instruments.XChart
             Bitmap bmp = null;
             
             bmp = new Bitmap(m_Toolbar.Position.Width, m_Toolbar.Position.Height);
-            m_Toolbar.ToolbarControl.DrawToBitmap(bmp, new Rectangle(0, 0, m_Toolbar.Position.Width, m_Toolbar.Position.Height));
-            
-            // create new texture from new bmp...
-            m_Texture = DXUtils.TextureFromBitmap(m_Toolbar.ChartContainer.DirectXAccess.Device, bmp);
+            try
+            {
+                m_Toolbar.ToolbarControl.DrawToBitmap(bmp, new Rectangle(0, 0, m_Toolbar.Position.Width, m_Toolbar.Position.Height));
 
-            // The texture has its own copy of the pixels at this point, so the bitmap can be
-            // freed.
-            bmp.Dispose();
+                // create new texture from new bmp...
+                m_Texture = DXUtils.TextureFromBitmap(m_Toolbar.ChartContainer.DirectXAccess.Device, bmp);
+            }
+            finally
+            {
+                // The texture has its own copy of the pixels, so the bitmap is freed, also when
+                // the snapshot or the texture fails.
+                bmp.Dispose();
+            }
         }
 
         public override void Draw(Rectangle rect, UpdateReason updateReason)

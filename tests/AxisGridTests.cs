@@ -52,6 +52,10 @@ namespace XChart.Tests
                 Assert.Equal("Time", annotation.Text);
                 Assert.Equal(new Rectangle(50, 275, 300, 15), annotation.Rectangle);
                 Assert.Equal(Matrix.Identity, annotation.World);
+
+                // The caption is drawn without the labels too.
+                axis.AxisStyle.DrawLabels = false;
+                Assert.Equal("Time", chart.Draw().Strings.Single().Text);
             }
         }
 
@@ -180,6 +184,11 @@ namespace XChart.Tests
                 x.MaxValue = 1000;
                 Assert.Contains("1000", x.ScalingHelper.DrawingList.Select(i => i.Label));
                 AssertGrid(chart.Draw(), x, y);
+
+                // Ranges without ticks leave no grid lines: only the two axis lines are drawn.
+                x.MaxValue = 0;
+                y.MaxValue = -1;
+                Assert.Equal(2, chart.Draw().Draws.Count(d => d.PrimitiveType == PrimitiveType.LineList));
             }
         }
 

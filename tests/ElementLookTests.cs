@@ -52,7 +52,7 @@ namespace XChart.Tests
         }
 
         [Fact]
-        public void ImageIsDrawnTintedAndTransparentUnderTheBackground()
+        public void ImageIsDrawnTintedAndTransparentOverTheBackground()
         {
             using (TestChart chart = new TestChart())
             {
@@ -64,15 +64,19 @@ namespace XChart.Tests
                 icon.BaseStyle.Image.UseImageColor = true;
                 icon.BaseStyle.Image.ImageColor = Color.Green;
                 icon.BaseStyle.Image.ImageTransparency = 128;
+                icon.BaseStyle.BackColor = Color.White;
+                icon.BaseStyle.BorderDrawingEnabled = true;
                 DrawRecord[] draws = chart.Draw().Draws.ToArray();
-                Assert.Equal(2, draws.Length);
-                Assert.NotNull(draws[0].Texture);
-                Assert.Null(draws[1].Texture);
-                TextureColorVertex[] quad = draws[0].Vertices<TextureColorVertex>();
+                Assert.Equal(3, draws.Length);
+                Assert.Null(draws[0].Texture);
+                Assert.All(draws[0].Vertices<ColoredVertex>(), v => Assert.Equal(Color.White.ToArgb(), v.Color));
+                Assert.Null(draws[2].Texture);
+                Assert.All(draws[2].Vertices<ColoredVertex>(), v => Assert.Equal(Color.Black.ToArgb(), v.Color));
+                TextureColorVertex[] quad = draws[1].Vertices<TextureColorVertex>();
                 Assert.Equal(new[] { 0f, 0f, 1f, 1f }, quad.Select(v => v.U));
                 Assert.Equal(new[] { 0f, 1f, 0f, 1f }, quad.Select(v => v.V));
                 Assert.All(quad, v => Assert.Equal(Color.Green.ToArgb(), v.Color));
-                Assert.Equal(128, Color.FromArgb(draws[0].GetRenderState<int>(RenderState.TextureFactor)).A);
+                Assert.Equal(128, Color.FromArgb(draws[1].GetRenderState<int>(RenderState.TextureFactor)).A);
                 Assert.Equal((int)TextureOperation.Modulate, chart.Device.GetTextureStageState(0, TextureStage.AlphaOperation));
 
                 // A later image is drawn opaque, and is drawn when enabled after its file was named.
@@ -80,7 +84,7 @@ namespace XChart.Tests
                 opaque.BaseStyle.Image.ResourceIdentifier = ImageFile(8, 4);
                 chart.Add(opaque, new Rectangle(30, 0, 20, 10));
                 opaque.BaseStyle.Image.ImageDrawingEnabled = true;
-                DrawRecord later = chart.Draw().Draws[2];
+                DrawRecord later = chart.Draw().Draws[4];
                 Assert.NotNull(later.Texture);
                 Assert.Equal(255, Color.FromArgb(later.GetRenderState<int>(RenderState.TextureFactor)).A);
             }
@@ -97,7 +101,7 @@ namespace XChart.Tests
                 chart.Device.ClearRecords();
 
                 ((DrawingDirectX9)icon.Drawing).VideoTexture = frame;
-                Assert.Same(frame, chart.Device.Draws.First().Texture);
+                Assert.Same(frame, chart.Device.Draws[1].Texture);
                 Assert.Single(chart.Device.Presents);
             }
         }
