@@ -217,7 +217,8 @@ public class DirectXAccess : IDisposable, ISerializable
         if (m_Device == null) {
             // The device is bound to a hidden control rather than to the first chart window, so
             // closing that window does not invalidate the shared device.
-            m_DeviceWindow = new Control ();
+            if (m_DeviceWindow == null)
+                m_DeviceWindow = new Control ();
             success = InitializeDirectX9Device (m_DeviceWindow);
         }
         // Runs for every window, including the first, so each window gets its own swap chain;
@@ -245,7 +246,7 @@ public class DirectXAccess : IDisposable, ISerializable
         }
         if (m_UseAdvancedInvalidation) {
             // Created lazily because UseAdvancedInvalidation can be switched on after
-            // initialization; the renderer is static and shared by all instances.
+            // initialization; each window has its own renderer and snapshot.
             if (m_SurfaceRenderer == null) {
                 m_SurfaceRenderer = new SurfaceRendererBackbuffer(this);
             }
@@ -309,7 +310,7 @@ public class DirectXAccess : IDisposable, ISerializable
             // Set the projection matrix so that coordinates map to "screen space".
             projection = Matrix.PerspectiveFovLH ((float)(m_ProjectionAngle*Math.PI/180.0),  
                 ((float)control.ClientRectangle.Width - 1)/ ((float)control.ClientRectangle.Height - 1),
-                0, 10000.0f);
+                1.0f, 10000.0f);
         }
     }
 
@@ -615,6 +616,10 @@ public class DirectXAccess : IDisposable, ISerializable
     public void Dispose()
     {
         m_NumberOfDirectXWindows--;
+        if (m_SurfaceRenderer != null) {
+            m_SurfaceRenderer.Dispose();
+            m_SurfaceRenderer = null;
+        }
         // Other windows still use the device, so only this window's swap chain and buffers are
         // released.
         if (m_NumberOfDirectXWindows > 0) {
@@ -632,10 +637,6 @@ public class DirectXAccess : IDisposable, ISerializable
                 m_SwapChainInfo.WindowSwapChain = null;
             }
         } else {
-            if (m_SurfaceRenderer != null) {
-                m_SurfaceRenderer.Dispose();
-                m_SurfaceRenderer = null;
-            }
             if (m_TextureManager != null) {
                 m_TextureManager.Dispose ();
                 m_TextureManager = null;
@@ -647,10 +648,15 @@ public class DirectXAccess : IDisposable, ISerializable
             // Managers and the surface renderer are disposed before the device resources, and the
             // device before the Direct3D instance it was created from.
             DisposeDeviceDependentResources();
+            m_SwapChainInfos.Clear();
             // Dispose the device
             if (m_Device != null) {
                 m_Device.Dispose();
                 m_Device = null;
+            }
+            if (m_DeviceWindow != null) {
+                m_DeviceWindow.Dispose ();
+                m_DeviceWindow = null;
             }
             if (m_DirectX9Instance != null) {
                 m_DirectX9Instance.Dispose ();
@@ -827,7 +833,7 @@ public class DirectXAccess : IDisposable, ISerializable
     static DirectXTextureManager m_TextureManager = null;
     static DirectXFontManager m_FontManager = null;
     static Sprite m_FontSprite = null;
-    static SurfaceRendererBackbuffer m_SurfaceRenderer = null;
+    private SurfaceRendererBackbuffer m_SurfaceRenderer = null;
     private bool m_UseAdvancedInvalidation = false;
     private List<Rectangle> m_InvalidateList = new List<Rectangle>();
     private bool m_NewBackbufferSnapshotNecessary;

@@ -139,13 +139,6 @@ namespace torneTec.Visualization.Instruments.XChart
         {
             // Both surfaces must be released before a device reset. OnRecreateDeviceResources
             // makes them again.
-            this.Dispose();
-        }
-
-        #region IDisposable Members
-
-        public void Dispose()
-        {
             if (m_RenderSurface != null)
             {
                 m_RenderSurface.Dispose();
@@ -158,6 +151,15 @@ namespace torneTec.Visualization.Instruments.XChart
                 m_OriginalSurface.Dispose();
                 m_OriginalSurface = null;
             }
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            this.OnDisposeDeviceResources();
+            DirectXAccess.OnDisposeDeviceResources -= new OnDisposeDeviceResourcesDelegate(this.OnDisposeDeviceResources);
+            DirectXAccess.OnRecreateDeviceResources -= new OnRecreateDeviceResourcesDelegate(this.OnRecreateDeviceResources);
         }
 
         #endregion

@@ -64,7 +64,7 @@ namespace torneTec.Visualization.Instruments.XChart
       // resize) is made again at the window's size.
       if(m_OriginalSurface != m_DirectXAccess.Device.GetRenderTarget(0))
       {
-        Dispose();
+        OnDisposeDeviceResources();
         CreateRenderSurface();
       }
 
@@ -142,6 +142,8 @@ namespace torneTec.Visualization.Instruments.XChart
         renderSurfaceX, renderSurfaceY, Format.A8R8G8B8,
         m_DirectXAccess.PresentParameters.Multisample,
         m_DirectXAccess.PresentParameters.MultisampleQuality, false);
+      // A new surface holds no snapshot yet, also one made again after a reset.
+      m_DirectXAccess.NewBackbufferSnapshotNecessary = true;
     }
 
     /// <summary>
@@ -155,14 +157,6 @@ namespace torneTec.Visualization.Instruments.XChart
 
     private void OnDisposeDeviceResources()
     {
-      Dispose();
-    }
-
-    /// <summary>
-    /// Releases all render surface resources used by this renderer.
-    /// </summary>
-    public void Dispose()
-    {
       if(m_RenderSurface != null)
       {
         m_RenderSurface.Dispose();
@@ -174,6 +168,16 @@ namespace torneTec.Visualization.Instruments.XChart
         m_OriginalSurface.Dispose();
         m_OriginalSurface = null;
       }
+    }
+
+    /// <summary>
+    /// Releases all render surface resources used by this renderer, and no longer follows resets.
+    /// </summary>
+    public void Dispose()
+    {
+      OnDisposeDeviceResources();
+      DirectXAccess.OnDisposeDeviceResources -= new OnDisposeDeviceResourcesDelegate(OnDisposeDeviceResources);
+      DirectXAccess.OnRecreateDeviceResources -= new OnRecreateDeviceResourcesDelegate(OnRecreateDeviceResources);
     }
 
     #endregion

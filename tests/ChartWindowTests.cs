@@ -45,6 +45,8 @@ namespace XChart.Tests
                 Assert.Equal(100, swapChain.GetBackBuffer(0).Description.Height);
                 Assert.Equal(1f, device.GetTransform(TransformState.Projection).M34);
                 Assert.Equal(1 / Math.Tan(Math.PI / 6), device.GetTransform(TransformState.Projection).M22, 4);
+                // The near plane lies before the eye, so depth follows the distance.
+                Assert.NotEqual(0f, device.GetTransform(TransformState.Projection).M43);
 
                 chart.Chart.DirectXAccess.UseOrthogonalProjection = true;
                 chart.Draw();

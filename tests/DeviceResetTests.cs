@@ -165,5 +165,32 @@ namespace XChart.Tests
                 Assert.Same(device.Presents.Single().SwapChain.GetBackBuffer(0), device.Stretches[0].Destination);
             }
         }
+
+        [Fact]
+        public void WindowsWithAdvancedInvalidationRedrawOverTheirOwnSnapshots()
+        {
+            using (TestChart first = new TestChart())
+            using (TestChart second = new TestChart(200, 100))
+            {
+                TestChart[] charts = { first, second };
+                LayoutManager[] elements = charts.Select(c => c.Add(new LayoutManager(), new Rectangle(10, 10, 40, 20))).ToArray();
+                // Lists the element's rectangle and draws; answers the width of the surface copied
+                // under the redraw, negative when the draw did not take it as a new snapshot.
+                Func<int, int> draw = i =>
+                {
+                    charts[i].Chart.DirectXAccess.UseAdvancedInvalidation = true;
+                    elements[i].Invalidate();
+                    Device device = charts[i].Draw();
+                    Surface copied = device.Stretches.Single().Source;
+                    return (device.Clears[0].RenderTarget == copied ? 1 : -1) * copied.Description.Width;
+                };
+                Assert.Equal(new[] { 400, 200, -400 }, new[] { draw(0), draw(1), draw(0) });
+
+                // A reset by one window makes every window take its snapshot again.
+                first.Device.LoseDevice();
+                draw(0);
+                Assert.Equal(new[] { 400, 200 }, new[] { draw(0), draw(1) });
+            }
+        }
     }
 }
