@@ -28,7 +28,7 @@ namespace torneTec.Visualization.Instruments.XChart
         /// <summary>
         /// 0x020A is the vertical wheel message; the horizontal one uses 0x020E.
         /// </summary>
-        public const int WM_MOUSEHWHEEL      = 0x020A;
+        public const int WM_MOUSEHWHEEL      = 0x020E;
         public const int WM_MOUSELAST        = 0x020E;
 
         #endregion

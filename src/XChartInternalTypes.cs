@@ -13,7 +13,7 @@ namespace torneTec.Visualization.Instruments.XChart
         /// <summary>
         /// Vertex format
         /// </summary>
-        public const VertexFormat Format = VertexFormat.Position;
+        public const VertexFormat Format = VertexFormat.Position | VertexFormat.Texture1;
         /// <summary>
         /// The position of the vertex
         /// </summary>
@@ -355,13 +355,12 @@ namespace torneTec.Visualization.Instruments.XChart
                     DeviceCaps.HWTransformAndLight) == 
                     DeviceCaps.HWTransformAndLight)
                 {
-                    // These results never contain Multithreaded, whatever the desired flags hold.
-                    // After a check the desired flags only decide between the hardware query and
-                    // the software defaults.
                     m_CreateFlags = CreateFlags.FpuPreserve
                         | CreateFlags.HardwareVertexProcessing;
                 }
             }
+            // Multithreaded is kept as desired, with hardware or software vertex processing.
+            m_CreateFlags |= m_DesiredCreateFlags & CreateFlags.Multithreaded;
         }
         /// <summary>
         /// Checks that MultiSampling requirements are available and

@@ -259,7 +259,7 @@ namespace XChart.Tests
             Device9Settings none = Checked(CreateFlags.SoftwareVertexProcessing, MultisampleType.None, 0);
             Assert.Equal(CreateFlags.FpuPreserve | CreateFlags.SoftwareVertexProcessing, none.CreateFlags);
             Assert.Equal(new object[] { MultisampleType.None, 0 }, new object[] { none.MultiSampleType, none.MultiSampleQualityLevel });
-            Assert.Equal(CreateFlags.FpuPreserve | CreateFlags.HardwareVertexProcessing,
+            Assert.Equal(CreateFlags.FpuPreserve | hardware,
                 Checked(hardware | CreateFlags.SoftwareVertexProcessing, MultisampleType.None, 0).CreateFlags);
 
             Device9Settings four = Checked(hardware, MultisampleType.FourSamples, int.MaxValue);

@@ -104,7 +104,7 @@ namespace SlimDX.Direct3D9
     [Flags]
     public enum VertexFormat
     {
-        None = 0, Position = 1, Diffuse = 2
+        None = 0, Position = 1, Diffuse = 2, Texture1 = 4
     }
 
     public enum Format
