@@ -294,7 +294,7 @@ namespace torneTec.Visualization.Instruments.XChart
           int numOfRemainingItems = 0;
          
 					// 1. step 
-					if ((firstIndexSourceBuffer - PreviousItemOffset) >= 0)
+					if ((firstIndexSignalBuffer - PreviousItemOffset) >= 0)
 					{
 						numOfRemainingItems = BufferSizeSignal - firstIndexSignalBuffer + 1;
 						// Thick-line vertices come in pairs, so a signal slot i starts at vertex

@@ -241,6 +241,15 @@ namespace XChart.Tests
                 ColoredVertex[] added = chart.Chart.Device.Draws.Single().Vertices<ColoredVertex>();
                 Assert.Equal(6, added.Length);
                 Assert.Equal(50 + 7 * 29.9, (added[4].X + added[5].X) / 2, 3);
+
+                // A new scaling starts the ring at item 3, so items 0 to 3 wrap from slot 3: the
+                // head's first slot takes item 3.
+                chart.Signal.XAxis.MaxValue = 20;
+                chart.Append(2);
+                chart.X[3] = 11;
+                chart.Append(4);
+                ColoredVertex[] wrapped = chart.Draw()[1].Vertices<ColoredVertex>();
+                Assert.Equal(50 + 11 * 14.95, (wrapped[2].X + wrapped[3].X) / 2, 3);
             }
         }
 
