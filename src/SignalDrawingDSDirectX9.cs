@@ -97,7 +97,7 @@ namespace torneTec.Visualization.Instruments.XChart
         // The byte offset and length are vertex counts times SizeofColoredVertex, e.g. 100 new
         // points at index 400 lock 100 vertices starting at vertex 400.
         dstream = VertexBufferThinLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex, signalBufferNoOfNewPoints * DirectXAccess.SizeofColoredVertex,
-          LockFlags.Discard | LockFlags.NoOverwrite);
+          LockFlags.NoOverwrite);
         if (dstream != null)
         {
           if (m_UseMultiThreading)
@@ -120,7 +120,7 @@ namespace torneTec.Visualization.Instruments.XChart
           // 990 gives 11.
           numberOfNewItems = this.BufferSizeSignal - firstIndexSignalBuffer + 1;
           dstream = VertexBufferThinLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex, numberOfNewItems * DirectXAccess.SizeofColoredVertex,
-            LockFlags.Discard | LockFlags.NoOverwrite);
+            LockFlags.NoOverwrite);
           if (dstream != null)
           {
             // Converts the vertex count back to source samples: 11 vertices with factor 4 and 2
@@ -133,7 +133,7 @@ namespace torneTec.Visualization.Instruments.XChart
         // that index.
         int signalBufferItemCount = this.LastIndexDrawingBuffer + 1;
         dstream = VertexBufferThinLine.Lock(0, signalBufferItemCount * DirectXAccess.SizeofColoredVertex,
-          LockFlags.Discard | LockFlags.NoOverwrite);
+          LockFlags.NoOverwrite);
 
         if (dstream != null)
         {

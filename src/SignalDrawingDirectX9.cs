@@ -130,7 +130,7 @@ namespace torneTec.Visualization.Instruments.XChart
       if (!currentStepBufferOverrun)
       {
         // The thin buffer holds one vertex per slot, so the byte offset is slot times vertex size.
-        vertsStream = m_VertexBufferThinLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex, numberOfNewSourceBufferItems * DirectXAccess.SizeofColoredVertex, LockFlags.Discard);
+        vertsStream = m_VertexBufferThinLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex, numberOfNewSourceBufferItems * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
         if (vertsStream != null)
         {
           result = UpdateThinLineVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer,
@@ -150,7 +150,7 @@ namespace torneTec.Visualization.Instruments.XChart
           // example, with size 100 and first index 95, slots 95 to 100 take 6 items.
           numOfRemainingItems = BufferSizeSignal - firstIndexSignalBuffer + 1;
           vertsStream = m_VertexBufferThinLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex,
-              numOfRemainingItems * DirectXAccess.SizeofColoredVertex, LockFlags.Discard);
+              numOfRemainingItems * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
           if (vertsStream != null)
           {
             result = UpdateThinLineVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer,
@@ -165,7 +165,7 @@ namespace torneTec.Visualization.Instruments.XChart
           // LastIndexDrawingBuffer + 1 vertices while only overrunCount - 1 source items are
           // written.
           int overrunCount = LastIndexDrawingBuffer + 1;
-          vertsStream = m_VertexBufferThinLine.Lock(0, overrunCount * DirectXAccess.SizeofColoredVertex, LockFlags.Discard);
+          vertsStream = m_VertexBufferThinLine.Lock(0, overrunCount * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
           if (vertsStream != null)
           {
             result = UpdateThinLineVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer,
@@ -189,7 +189,7 @@ namespace torneTec.Visualization.Instruments.XChart
       if (!currentStepBufferOverrun)
       {
         // Each slot holds two vertices, hence the factor 2 in offset and length.
-        vertsStream = m_VertexBufferThickLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex * 2, numberOfNewSourceBufferItems * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
+        vertsStream = m_VertexBufferThickLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex * 2, numberOfNewSourceBufferItems * DirectXAccess.SizeofColoredVertex * 2, LockFlags.NoOverwrite);
         if (vertsStream != null)
         {
           result = UpdateFillStyleVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer, color,
@@ -207,7 +207,7 @@ namespace torneTec.Visualization.Instruments.XChart
 				{
           numOfRemainingItems = BufferSizeSignal - firstIndexSignalBuffer + 1;
           vertsStream = m_VertexBufferThickLine.Lock(firstIndexSignalBuffer * DirectXAccess.SizeofColoredVertex * 2,
-              numOfRemainingItems * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
+              numOfRemainingItems * DirectXAccess.SizeofColoredVertex * 2, LockFlags.NoOverwrite);
           if (vertsStream != null)
           {
             result = UpdateFillStyleVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer,
@@ -220,7 +220,7 @@ namespace torneTec.Visualization.Instruments.XChart
         {
           // Two vertices a slot, as in the regular region; the source items are counted singly.
           int overrunCount = LastIndexDrawingBuffer + 1;
-          vertsStream = m_VertexBufferThickLine.Lock(0, overrunCount * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
+          vertsStream = m_VertexBufferThickLine.Lock(0, overrunCount * DirectXAccess.SizeofColoredVertex * 2, LockFlags.NoOverwrite);
           if (vertsStream != null)
           {
             result = UpdateFillStyleVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer,
@@ -250,7 +250,7 @@ namespace torneTec.Visualization.Instruments.XChart
 				{
 
 					vertsStream = m_VertexBufferThickLine.Lock((firstIndexSignalBuffer - PreviousItemOffset) * DirectXAccess.SizeofColoredVertex * 2,
-							(numberOfNewSourceBufferItems + PreviousItemOffset) * 2 * DirectXAccess.SizeofColoredVertex, LockFlags.Discard);
+							(numberOfNewSourceBufferItems + PreviousItemOffset) * 2 * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
 					if (vertsStream != null)
 					{
 						result = UpdateThickLineVertexBuffer(vertsStream, xBuffer, yBuffer, zBuffer, color,
@@ -269,7 +269,7 @@ namespace torneTec.Visualization.Instruments.XChart
         // BufferSizeSignal.
         if (firstIndexSignalBuffer == 1)
         {
-          vertsStream = m_VertexBufferThickLine.Lock(0, (LastIndexDrawingBuffer + 1) * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
+          vertsStream = m_VertexBufferThickLine.Lock(0, (LastIndexDrawingBuffer + 1) * DirectXAccess.SizeofColoredVertex * 2, LockFlags.NoOverwrite);
           
           if (vertsStream != null)
           {
@@ -281,7 +281,7 @@ namespace torneTec.Visualization.Instruments.XChart
           // BufferSizeSignal is the one extra overrun slot added in CreateVertexBufferThickLine.
           // It repeats the joint stored while writing the head, so the strip across the wrap has
           // matching ends.
-          vertsStream = m_VertexBufferThickLine.Lock(BufferSizeSignal * DirectXAccess.SizeofColoredVertex * 2, 1 * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
+          vertsStream = m_VertexBufferThickLine.Lock(BufferSizeSignal * DirectXAccess.SizeofColoredVertex * 2, 1 * DirectXAccess.SizeofColoredVertex * 2, LockFlags.NoOverwrite);
           if (vertsStream != null)
           {
             vertsStream.Write(m_LastVertexTopThickLine);
@@ -301,7 +301,7 @@ namespace torneTec.Visualization.Instruments.XChart
 						// 2*i. Locking from slot firstIndexSignalBuffer - 1 lets the previous
 						// item's pair be rewritten and joined to the first new one.
 						vertsStream = m_VertexBufferThickLine.Lock((firstIndexSignalBuffer - 1) * DirectXAccess.SizeofColoredVertex * 2,
-							(numOfRemainingItems + 1) * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
+							(numOfRemainingItems + 1) * DirectXAccess.SizeofColoredVertex * 2, LockFlags.NoOverwrite);
 						if (vertsStream != null)
 						{
 							// The source range starts one item early and is two items longer than
@@ -315,7 +315,7 @@ namespace torneTec.Visualization.Instruments.XChart
 						}
 					}
 					// 2. step
-					vertsStream = m_VertexBufferThickLine.Lock(0, (LastIndexDrawingBuffer + 1) * DirectXAccess.SizeofColoredVertex * 2, LockFlags.Discard);
+					vertsStream = m_VertexBufferThickLine.Lock(0, (LastIndexDrawingBuffer + 1) * DirectXAccess.SizeofColoredVertex * 2, LockFlags.NoOverwrite);
 					if (vertsStream != null)
 					{
 						vertsStream.Write(m_LastVertexTopThickLine);
