@@ -511,20 +511,18 @@ namespace torneTec.Visualization.Instruments.XChart
         vertsStream.Write<ColoredVertex>(colorVertex);
       }
 
-      int firstIntervalIndex = 0;
-      int secondIntervalIndex = 0;
       int downsamplingInterval = DownsamplingFactor;
 
-      // The range size is the item count divided by 8, regardless of the core count.
+      // The range size is the item count divided by 8, regardless of the core count, in whole
+      // intervals and at least one.
       int NoOfThreads = 8;
 
       ColoredVertex[] colorVertices = new ColoredVertex[signalBufferNoOfNewPoints];
 
 
       OrderablePartitioner<Tuple<int, int>> rangePartitioner;
-      // The upper bound is lastIndexSourceBuffer - 1 and exclusive, so the last two source samples
-      // are not read.
-      rangePartitioner = Partitioner.Create(firstIndexSourceBuffer, lastIndexSourceBuffer - 1, (lastIndexSourceBuffer - firstIndexSourceBuffer + 1) / NoOfThreads);
+      // The upper bound is exclusive, so it is one past lastIndexSourceBuffer.
+      rangePartitioner = Partitioner.Create(firstIndexSourceBuffer, lastIndexSourceBuffer + 1, Math.Max(1, (lastIndexSourceBuffer - firstIndexSourceBuffer + 1) / NoOfThreads / downsamplingInterval) * downsamplingInterval);
 
       Parallel.ForEach(rangePartitioner, (range, loopState) =>
       {
@@ -533,6 +531,8 @@ namespace torneTec.Visualization.Instruments.XChart
         double localValue = 0.0;
         int localSignalBufferIndex = 0;
         int localIndex = 0;
+        int firstIntervalIndex = 0;
+        int secondIntervalIndex = 0;
 
         for (int i = range.Item1; i < range.Item2; i++)
         {
@@ -545,8 +545,6 @@ namespace torneTec.Visualization.Instruments.XChart
           if (localValue < localMinYValueInterval)
           {
             localMinYValueInterval = localValue;
-            // These index variables are captured from the enclosing method and shared by all
-            // ranges running at once.
             firstIntervalIndex = i;
           }
 
@@ -558,10 +556,10 @@ namespace torneTec.Visualization.Instruments.XChart
           }
 
           // write two points (for min & max) to vertex buffer
-          if (i % downsamplingInterval == 0)
+          if (localSignalBufferIndex == downsamplingInterval)
           {
-            // The vertex slot comes from the absolute sample index, not from the range start.
-            localIndex = i / downsamplingInterval * m_PointsPerInterval;
+            // The vertex slot comes from the sample's place after firstIndexSourceBuffer.
+            localIndex = (i - firstIndexSourceBuffer) / downsamplingInterval * m_PointsPerInterval;
 
             // min -> max
             if (firstIntervalIndex <= secondIntervalIndex)
