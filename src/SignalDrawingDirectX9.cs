@@ -855,7 +855,9 @@ namespace torneTec.Visualization.Instruments.XChart
 					{
 						// Reading the description does not change the stored size; the given size
 						// is used.
-						SurfaceDescription desc = m_PointTexture.GetSurfaceLevel(0).Description;
+						Surface pointSurface = m_PointTexture.GetSurfaceLevel(0);
+						SurfaceDescription desc = pointSurface.Description;
+						pointSurface.Dispose();
 					}
 
 					m_PointTextureSize = size;

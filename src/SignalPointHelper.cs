@@ -87,9 +87,12 @@ namespace torneTec.Visualization.Instruments.XChart
                     bitmapGraphics.DrawPolygon(pointPen, openTriangle);
                     break;
                 case SignalPointStyle.Letter:
-                    bitmapGraphics.DrawString("5", new System.Drawing.Font("Arial", (float)(size - 1), GraphicsUnit.Pixel), Brushes.White, new Rectangle(0, 0, size - 2, size - 2));
+                    System.Drawing.Font letterFont = new System.Drawing.Font("Arial", (float)(size - 1), GraphicsUnit.Pixel);
+                    bitmapGraphics.DrawString("5", letterFont, Brushes.White, new Rectangle(0, 0, size - 2, size - 2));
+                    letterFont.Dispose();
                     break;
             }
+            bitmapGraphics.Dispose();
 
             MemoryStream memStream = new MemoryStream();
             // The bitmap goes through a BMP memory stream, so Direct3D's file loader can build the

@@ -196,6 +196,10 @@ namespace torneTec.Visualization.Instruments.XChart
             double randomValue = 1;
             int maxMin = m_MaxY - m_MinY;
 
+            // The phase shifts once per call, alike for every sample: with 10000 samples one
+            // refresh moves it by 0.5 rad.
+            m_TimeOffset -= 0.00005 * n;
+
             // create values for buffer
             for (int i = 0; i < n; i++)
             {
@@ -204,10 +208,6 @@ namespace torneTec.Visualization.Instruments.XChart
 
                 m_DataBufferX[i] = (double)i * (m_MaxX - m_MinX) / n + m_MinX;
                 m_DataBufferY[i] = (((Math.Sin((double)i / (double)n * 2 * Math.PI * 5 + m_TimeOffset) * maxMin / 2) + ((maxMin / 2.0) + m_MinY)) * (randomValue));
-
-                // The phase shifts per sample, not per call: with 10000 samples one refresh moves
-                // it by 0.5 rad and each sample in a frame gets a slightly different shift.
-                m_TimeOffset -= 0.00005;
             }
 
             if (ValueStoreChanged != null)
