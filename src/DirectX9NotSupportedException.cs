@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using SlimDX;
 using SlimDX.Direct3D9;
 
-using InteropPlatform = System.IntPtr;
-
 
 namespace torneTec.Visualization.Instruments.XChart
 {

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using SlimDX.Direct3D9;
 using SlimDX;
-using DrawingColor4 = System.Drawing.Color;
 using System.Runtime.Serialization;
 
 namespace torneTec.Visualization.Instruments.XChart {
