@@ -256,7 +256,7 @@ namespace torneTec.Visualization.Instruments.XChart
 				v.V = 0;
 				stream.Write(v);
 
-				v.X = iconPosition.X; ;
+				v.X = iconPosition.X;
 				v.Y = iconPosition.Y + iconPosition.Height - 1;
 				v.U = 0;
 				v.V = 1;

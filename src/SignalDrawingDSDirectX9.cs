@@ -569,7 +569,7 @@ namespace torneTec.Visualization.Instruments.XChart
               colorVertices[localIndex++].Color = signalColor;
               colorVertices[localIndex].X = (float)((xBuffer[secondIntervalIndex] - xAxisMin) * xFactor + xOffset);
               colorVertices[localIndex].Y = (float)((yBuffer[secondIntervalIndex] + Signal.YConversionOffset - yAxisMin) * yFactor + yOffset);
-              colorVertices[localIndex].Color = signalColor;;
+              colorVertices[localIndex].Color = signalColor;
             }
             else // max -> min
             {

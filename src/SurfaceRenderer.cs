@@ -124,7 +124,7 @@ namespace torneTec.Visualization.Instruments.XChart
         private void CreateRenderSurface(int width, int height)
         {
             // get old
-            m_OriginalSurface = m_DirectXAccess.Device.GetRenderTarget(0);;
+            m_OriginalSurface = m_DirectXAccess.Device.GetRenderTarget(0);
 
             // create new
             m_RenderSurface = Surface.CreateRenderTarget(m_DirectXAccess.Device, width, height, Format.A8R8G8B8, m_DirectXAccess.PresentParameters.Multisample, m_DirectXAccess.PresentParameters.MultisampleQuality, false);
