@@ -95,8 +95,6 @@ namespace torneTec.Visualization.Instruments.XChart {
         /// <param name="newPosition">The new size of the diagram plotting area</param>
         private void FillVertexBufferAxis(Rectangle newPosition)
         {
-            // Always true, so the block below always runs.
-            bool m_startJustOff = true;
             ChartAxis axis = BaseElement as ChartAxis;
 
 
@@ -124,10 +122,9 @@ namespace torneTec.Visualization.Instruments.XChart {
             m_PrimitiveCount = list.Count+1;
 
 
-            DataStream buf = null;
             // Locks only this axis's slice, which begins after the base vertices. NoOverwrite
             // leaves the other vertices in the buffer as they are.
-            buf = VertexBufferPositionColor.Lock(VertexBufferOffset * DirectXAccess.SizeofColoredVertex, vertexCount * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
+            DataStream buf = VertexBufferPositionColor.Lock(VertexBufferOffset * DirectXAccess.SizeofColoredVertex, vertexCount * DirectXAccess.SizeofColoredVertex, LockFlags.NoOverwrite);
             if (buf != null)
             {
                 ColoredVertex vertex = new ColoredVertex();
@@ -159,45 +156,40 @@ namespace torneTec.Visualization.Instruments.XChart {
                     k = k * -1;
                 }
 
-                int offsetMinorTic, offsetLabelTic;
+                int offsetMinorTic = k * axis.AxisStyle.MinorTicLength;
+                int offsetLabelTic = k * axis.AxisStyle.LabelTicLength;
 
-                if (m_startJustOff)
+                // The first line is the axis line itself, from the start to the end of the scale
+                vertex.X = (float)(axis.GetStartScaleValue() * verticalMode + xOffset * horizontalMode);
+                vertex.Y = (float)(yOffset * verticalMode + axis.GetStartScaleValue() * horizontalMode);
+                buf.Write(vertex);
+                vertex.X = (float)(axis.GetEndScaleValue() * verticalMode + xOffset * horizontalMode);
+                vertex.Y = (float)(yOffset * verticalMode + axis.GetEndScaleValue() * horizontalMode);
+                buf.Write(vertex);
+
+                foreach (DrawingListItems item in list)
                 {
-                    offsetMinorTic = k * axis.AxisStyle.MinorTicLength;
-                    offsetLabelTic = k * axis.AxisStyle.LabelTicLength;
+                    // Maps the scale value to pixels relative to MinValue. The factor on the
+                    // fixed coordinate is zero, so that coordinate stays at its offset.
+                    vertex.X = lastPosX = (float)((item.Position - minValue) * xFactor + xOffset);
+                    vertex.Y = lastPosY = (float)((item.Position - minValue) * yFactor + yOffset);
 
-                    // The first line is the axis line itself, from the start to the end of the scale
-                    vertex.X = (float)(axis.GetStartScaleValue() * verticalMode + xOffset * horizontalMode);
-                    vertex.Y = (float)(yOffset * verticalMode + axis.GetStartScaleValue() * horizontalMode);
-                    buf.Write(vertex);
-                    vertex.X = (float)(axis.GetEndScaleValue() * verticalMode + xOffset * horizontalMode);
-                    vertex.Y = (float)(yOffset * verticalMode + axis.GetEndScaleValue() * horizontalMode);
                     buf.Write(vertex);
 
-                    foreach (DrawingListItems item in list)
+                    // Labelled ticks use the longer label tick length. Other ticks use the
+                    // minor tick length.
+                    if (item.HasLabel)
                     {
-                        // Maps the scale value to pixels relative to MinValue. The factor on the
-                        // fixed coordinate is zero, so that coordinate stays at its offset.
-                        vertex.X = lastPosX = (float)((item.Position - minValue) * xFactor + xOffset);
-                        vertex.Y = lastPosY = (float)((item.Position - minValue) * yFactor + yOffset);
-
+                        vertex.X = lastPosX + offsetLabelTic * horizontalMode;
+                        vertex.Y = lastPosY + offsetLabelTic * verticalMode;
                         buf.Write(vertex);
-
-                        // Labelled ticks use the longer label tick length. Other ticks use the
-                        // minor tick length.
-                        if (item.HasLabel)
-                        {
-                            vertex.X = lastPosX + offsetLabelTic * horizontalMode;
-                            vertex.Y = lastPosY + offsetLabelTic * verticalMode;
-                            buf.Write(vertex);
-                        }
-                        else
-                        {
-                            vertex.X = lastPosX + offsetMinorTic * horizontalMode;
-                            vertex.Y = lastPosY + offsetMinorTic * verticalMode;
-                            buf.Write(vertex);
-                        
-                        }
+                    }
+                    else
+                    {
+                        vertex.X = lastPosX + offsetMinorTic * horizontalMode;
+                        vertex.Y = lastPosY + offsetMinorTic * verticalMode;
+                        buf.Write(vertex);
+                    
                     }
                 }
 
@@ -452,7 +444,7 @@ namespace torneTec.Visualization.Instruments.XChart {
         private void ResizeVertexBufferIfNecessary(int newVertexBufferCount) {
             // Resize the VertexBuffer only if the user has resized the chart extensively
             if ((newVertexBufferCount > m_VertexBufferSize) || (newVertexBufferCount < m_VertexBufferSize - m_BufferResizeFactor)) {
-                m_VertexBufferSize = ((int)newVertexBufferCount / m_BufferResizeFactor + 1) * m_BufferResizeFactor;
+                m_VertexBufferSize = (newVertexBufferCount / m_BufferResizeFactor + 1) * m_BufferResizeFactor;
                 this.ResizeVertexBufferPositionColor();
             }
         }

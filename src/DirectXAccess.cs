@@ -750,16 +750,16 @@ public class DirectXAccess : IDisposable, ISerializable
         // Create declarations for use with x,y,z positioned, float4 color tagged vertices
         VertexElement[] velemCol = new VertexElement[]
 				{ 
-				    new VertexElement((short)0,  /*Positions*/  (short) 0, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Position, (byte)0),
-				    new VertexElement((short)0,  /*Color*/      (short)12, DeclarationType.Color,  DeclarationMethod.Default, DeclarationUsage.Color,    (byte)0),
+				    new VertexElement(0,  /*Positions*/  0, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Position, 0),
+				    new VertexElement(0,  /*Color*/      12, DeclarationType.Color,  DeclarationMethod.Default, DeclarationUsage.Color,    0),
 					VertexElement.VertexDeclarationEnd 
 				};
         m_VertexDeclarationPositionColor = new VertexDeclaration (m_Device, velemCol);
         // Create declarations for use with x,y,z positioned and float2 (u,v texture coordinate) tagged vertices
         VertexElement[] velemTex = new VertexElement[]
 				{ 
-				    new VertexElement((short)0, /*Position*/    (short) 0, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Position,           (byte)0),
-				    new VertexElement((short)0, /*Texcoord1 u,v*/  (short)12,  DeclarationType.Float2, DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, (byte)0),
+				    new VertexElement(0, /*Position*/    0, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Position,           0),
+				    new VertexElement(0, /*Texcoord1 u,v*/  12,  DeclarationType.Float2, DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, 0),
 					VertexElement.VertexDeclarationEnd 
 				};
         m_VertexDeclarationPositionTexture = new VertexDeclaration (m_Device, velemTex);
@@ -767,9 +767,9 @@ public class DirectXAccess : IDisposable, ISerializable
         // Create declarations for use with x,y,z positioned and float2 (u,v texture coordinate) tagged vertices and float4 color values
         VertexElement[] velemColTex = new VertexElement[]
 				{ 
-				    new VertexElement((short)0, /*Position*/       (short) 0, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Position,           (byte)0),
-				    new VertexElement((short)0, /*Texcoord1 u,v*/  (short)12,  DeclarationType.Float2, DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, (byte)0),
-                    new VertexElement((short)0, /*Color*/      (short)20, DeclarationType.Color,  DeclarationMethod.Default, DeclarationUsage.Color,    (byte)0),
+				    new VertexElement(0, /*Position*/       0, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Position,           0),
+				    new VertexElement(0, /*Texcoord1 u,v*/  12,  DeclarationType.Float2, DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, 0),
+                    new VertexElement(0, /*Color*/      20, DeclarationType.Color,  DeclarationMethod.Default, DeclarationUsage.Color,    0),
 					VertexElement.VertexDeclarationEnd 
 				};
         m_VertexDeclarationPositionColorTexture = new VertexDeclaration(m_Device, velemColTex);

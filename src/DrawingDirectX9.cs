@@ -219,7 +219,6 @@ namespace torneTec.Visualization.Instruments.XChart
       if(dataStream != null)
       {
         ColoredVertex vertex = new ColoredVertex();
-        int x = 0;
         int color = BaseStyle.BackColor.ToArgb();
 
         if(!BaseStyle.HighlightingEnabled)
@@ -235,7 +234,7 @@ namespace torneTec.Visualization.Instruments.XChart
         // Height - 1 make the corners inclusive pixel positions.
         vertex.X = newPosition.X;
         vertex.Y = newPosition.Y;
-        vertex.Z = x;
+        vertex.Z = 0;
         vertex.Color = color;
         dataStream.Write(vertex);
 

@@ -457,7 +457,7 @@ namespace torneTec.Visualization.Instruments.XChart
       SignalColor signalColor = Signal.SignalColor;
       // LineWidth is the full stroke, and each side is offset by half of it. For example, width 4
       // gives ±2.
-      float width = (float)(Signal.LineWidth) / 2f;
+      float width = Signal.LineWidth / 2f;
 
       float x1 = 0;
       float y1 = 0;
@@ -524,10 +524,10 @@ namespace torneTec.Visualization.Instruments.XChart
           continue;
         }
         
-        float tmpX = showIndices ? (float)(((double)actIndex - minValueX) * factorX + offsetX) : (float)(((double)xBuffer[actIndex]	- minValueX) * factorX + offsetX);
-        float tmpY = (float)(((double)actYValue - minValueY) * factorY + offsetY);
-        float tmpX0 = showIndices ? (float)(((double)prevActIndex - minValueX) * factorX + offsetX) : (float)(((double)xBuffer[prevActIndex] - minValueX) * factorX + offsetX);
-        float tmpY0 = (float)(((double)prevYValue - minValueY) * factorY + offsetY);
+        float tmpX = showIndices ? (float)((actIndex - minValueX) * factorX + offsetX) : (float)((xBuffer[actIndex]	- minValueX) * factorX + offsetX);
+        float tmpY = (float)((actYValue - minValueY) * factorY + offsetY);
+        float tmpX0 = showIndices ? (float)((prevActIndex - minValueX) * factorX + offsetX) : (float)((xBuffer[prevActIndex] - minValueX) * factorX + offsetX);
+        float tmpY0 = (float)((prevYValue - minValueY) * factorY + offsetY);
 
         if (signalColor.NeedsCalculatedColor)
         {
@@ -668,8 +668,8 @@ namespace torneTec.Visualization.Instruments.XChart
           }
         }
 
-        actualVertNormal.X = showIndices ? (float)(((double)actIndex - minValueX) * factorX + offsetX) : (float)(((double)xBuffer[actIndex] - minValueX) * factorX + offsetX);
-        actualVertNormal.Y = (float)(((double)actYValue - minValueY) * factorY + offsetY);
+        actualVertNormal.X = showIndices ? (float)((actIndex - minValueX) * factorX + offsetX) : (float)((xBuffer[actIndex] - minValueX) * factorX + offsetX);
+        actualVertNormal.Y = (float)((actYValue - minValueY) * factorY + offsetY);
         actualVertNormal.Z = 0;
         if (calculateColor)
         {
@@ -776,8 +776,8 @@ namespace torneTec.Visualization.Instruments.XChart
           }
         }
 
-        actualVert.X = showIndices ? (float)(((double)actIndex - minValueX) * factorX + offsetX) : (float)(((double)xBuffer[actIndex] - minValueX) * factorX + offsetX);
-        actualVert.Y = (float)(((double)actYValue - minValueY) * factorY + offsetY);
+        actualVert.X = showIndices ? (float)((actIndex - minValueX) * factorX + offsetX) : (float)((xBuffer[actIndex] - minValueX) * factorX + offsetX);
+        actualVert.Y = (float)((actYValue - minValueY) * factorY + offsetY);
         if (calculateColor)
         {
           actualVert.Color = signalColor.GetColor(actYValue).ToArgb();

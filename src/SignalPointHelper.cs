@@ -87,7 +87,7 @@ namespace torneTec.Visualization.Instruments.XChart
                     bitmapGraphics.DrawPolygon(pointPen, openTriangle);
                     break;
                 case SignalPointStyle.Letter:
-                    System.Drawing.Font letterFont = new System.Drawing.Font("Arial", (float)(size - 1), GraphicsUnit.Pixel);
+                    System.Drawing.Font letterFont = new System.Drawing.Font("Arial", size - 1, GraphicsUnit.Pixel);
                     bitmapGraphics.DrawString("5", letterFont, Brushes.White, new Rectangle(0, 0, size - 2, size - 2));
                     letterFont.Dispose();
                     break;

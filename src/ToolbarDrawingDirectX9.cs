@@ -42,9 +42,7 @@ namespace torneTec.Visualization.Instruments.XChart
                 return;
             }
 
-            Bitmap bmp = null;
-            
-            bmp = new Bitmap(m_Toolbar.Position.Width, m_Toolbar.Position.Height);
+            Bitmap bmp = new Bitmap(m_Toolbar.Position.Width, m_Toolbar.Position.Height);
             try
             {
                 m_Toolbar.ToolbarControl.DrawToBitmap(bmp, new Rectangle(0, 0, m_Toolbar.Position.Width, m_Toolbar.Position.Height));

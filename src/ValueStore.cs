@@ -176,7 +176,7 @@ namespace torneTec.Visualization.Instruments.XChart
                 // Five full sine periods over the buffer, centred on MinY + maxMin / 2 with
                 // amplitude maxMin / 2, then scaled by randomValue in [0, 1), so random samples
                 // can fall below MinY.
-                m_DataBufferY[i] = ((Math.Sin((double)i / (double)n * 2 * Math.PI * 5) * maxMin / 2) + ((maxMin / 2.0) + m_MinY)) * (randomValue);
+                m_DataBufferY[i] = ((Math.Sin((double)i / n * 2 * Math.PI * 5) * maxMin / 2) + ((maxMin / 2.0) + m_MinY)) * (randomValue);
                 m_DataBufferColor[i] = Color.White.ToArgb();
             }
         }
@@ -207,7 +207,7 @@ namespace torneTec.Visualization.Instruments.XChart
                     randomValue = r.NextDouble();
 
                 m_DataBufferX[i] = (double)i * (m_MaxX - m_MinX) / n + m_MinX;
-                m_DataBufferY[i] = (((Math.Sin((double)i / (double)n * 2 * Math.PI * 5 + m_TimeOffset) * maxMin / 2) + ((maxMin / 2.0) + m_MinY)) * (randomValue));
+                m_DataBufferY[i] = (((Math.Sin((double)i / n * 2 * Math.PI * 5 + m_TimeOffset) * maxMin / 2) + ((maxMin / 2.0) + m_MinY)) * (randomValue));
             }
 
             if (ValueStoreChanged != null)
