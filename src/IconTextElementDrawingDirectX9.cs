@@ -63,7 +63,7 @@ namespace torneTec.Visualization.Instruments.XChart
 
 				// The icon quad uses the four vertices at index 4 to 7, written by
 				// FillVertexBufferIcons.
-				this.DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, 4, 2);
+				this.DirectXAccess.Device.DrawPrimitives(PrimitiveType.TriangleStrip, base.VertexBufferCountPositionColorTexture, 2);
 
 				this.DirectXAccess.SetVertexDeclarationPositionColor();
 
@@ -240,7 +240,7 @@ namespace torneTec.Visualization.Instruments.XChart
 			iconPosition.Height = textElement.IconSize;
 
 			// FORE STREAM POSITION COLOR TEXTURE
-			DataStream stream = this.VertexBufferPositionColorTexture.Lock(4 * DirectXAccess.SizeofColoredTexturedVertex,
+			DataStream stream = this.VertexBufferPositionColorTexture.Lock(base.VertexBufferCountPositionColorTexture * DirectXAccess.SizeofColoredTexturedVertex,
 														   4 * DirectXAccess.SizeofColoredTexturedVertex, LockFlags.NoOverwrite);
 			if (stream != null)
 			{

@@ -451,7 +451,7 @@ namespace torneTec.Visualization.Instruments.XChart
         if (i % downsamplingInterval == 0)
         {
           // Two vertices per interval, e.g. sample 12 with factor 4 writes vertices 6 and 7.
-          index = i / downsamplingInterval * 2;
+          index = i / downsamplingInterval * m_PointsPerInterval;
 
 
           // min -> max

@@ -541,12 +541,12 @@ namespace torneTec.Visualization.Instruments.XChart
         // This gives the direction of the segment from the previous point to the current one, as
         // π/2 - atan(dx/dy). When dy is 0, dx/dy is ±infinity or NaN, so the result depends on how
         // Utils.ArcTanFast handles those values.
-        float temp = 1.5707964f - Utils.ArcTanFast(x1/y1);
+        float temp = (float)(Math.PI / 2) - Utils.ArcTanFast(x1/y1);
         if (y1 < 0)
         {
           // Adding 2π keeps angles on the lower half-plane in a range separate from the upper
           // half. CalculateLineConnectionPoints relies on this when it tests differences above π.
-          temp = temp + 6.2831855f;
+          temp = temp + (float)(2 * Math.PI);
         } 
 
         // The first segment of a call puts down its start pair. If this call continues the
