@@ -338,11 +338,11 @@ namespace torneTec.Visualization.Instruments.XChart
       
       // The offset is perpendicular to the segment direction delta. For example, with width 2 and
       // delta π/2, top is (x+2, y) and bottom is (x-2, y).
-      float yenTmpX = width * (float)Math.Sin(delta);
-      float yenTmpY = width * (float)Math.Cos(delta);
+      float offsetX = width * (float)Math.Sin(delta);
+      float offsetY = width * (float)Math.Cos(delta);
 
-      ColoredVertex outPointsTop = new ColoredVertex(xValue + yenTmpX, yValue - yenTmpY, zValue, color);
-      ColoredVertex outPointsBottom = new ColoredVertex(xValue - yenTmpX, yValue + yenTmpY, zValue, color);
+      ColoredVertex outPointsTop = new ColoredVertex(xValue + offsetX, yValue - offsetY, zValue, color);
+      ColoredVertex outPointsBottom = new ColoredVertex(xValue - offsetX, yValue + offsetY, zValue, color);
 
       
       if (!m_RotTriangle)
@@ -396,11 +396,11 @@ namespace torneTec.Visualization.Instruments.XChart
         newDelta += (float)System.Math.PI / 2f * rot;
         m_RotTriangle = !m_RotTriangle;
       }
-      float yenTmpX = width * (float)Math.Sin(newDelta);
-      float yenTmpY = width * (float)Math.Cos(newDelta);
+      float offsetX = width * (float)Math.Sin(newDelta);
+      float offsetY = width * (float)Math.Cos(newDelta);
 
-      ColoredVertex outPointsTop = new ColoredVertex(xValue + yenTmpX, yValue - yenTmpY, zValue, color);
-      ColoredVertex outPointsBottom = new ColoredVertex(xValue - yenTmpX, yValue + yenTmpY, zValue, color);
+      ColoredVertex outPointsTop = new ColoredVertex(xValue + offsetX, yValue - offsetY, zValue, color);
+      ColoredVertex outPointsBottom = new ColoredVertex(xValue - offsetX, yValue + offsetY, zValue, color);
 
       // The order here follows the rotation state of the previous segment, not the current one.
       // The caller copies m_RotTriangle into m_PreviousRotation after each item, so a toggle takes

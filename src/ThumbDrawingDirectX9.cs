@@ -24,9 +24,9 @@ namespace torneTec.Visualization.Instruments.XChart
       // InvalidCastException.
       int transparency = ((Navigationbar)container).RenderTransparenz;
 
-      // Despite the name this is half the inner height, the row where the upper gradient ends and
-      // the lower one starts; for height 21 it is 10.
-      int tenPercentHeight = (height - 1)/ 2;
+      // Half the inner height: the row where the upper gradient ends and the lower one starts; for
+      // height 21 it is 10.
+      int middleRow = (height - 1)/ 2;
 
       int color = Math.Max(0, 35 - deltaBrightness);
       DXPrimitiveDrawing.DrawLine(device, 1, 0, width - 2, 0, Color.FromArgb(transparency, color, color, color));
@@ -39,11 +39,11 @@ namespace torneTec.Visualization.Instruments.XChart
 
       // A fractional step; for height 21 it is 56 / 7 = 8. For heights 7 and 8 the divisor is zero
       // and the step infinite, but the single row is drawn before the step is taken.
-      double step = 56.0 / ((tenPercentHeight - 1) - 2);
+      double step = 56.0 / ((middleRow - 1) - 2);
       double currcolorDouble = Math.Max(0, 255 - 108 - deltaBrightness);
       currcolorDouble = Math.Min(255, 255 - 108 - deltaBrightness);
-      // Upper gradient: rows 2 to tenPercentHeight - 1, each darker by step than the one above.
-      for (int yi = 2; yi <= tenPercentHeight - 1; yi++)
+      // Upper gradient: rows 2 to middleRow - 1, each darker by step than the one above.
+      for (int yi = 2; yi <= middleRow - 1; yi++)
       {
         DXPrimitiveDrawing.DrawLine(device, 2, yi, width - 3, yi, Color.FromArgb(transparency, (int)currcolorDouble, (int)currcolorDouble, (int)currcolorDouble));
         currcolorDouble -= step;
@@ -51,7 +51,7 @@ namespace torneTec.Visualization.Instruments.XChart
       }
 
       // Also fractional; for height 21 it is 19 / 28, so the lower part darkens gently.
-      step = 19.0 / ((height - 3) + tenPercentHeight);
+      step = 19.0 / ((height - 3) + middleRow);
       currcolorDouble = Math.Max(0, 255 - 185 - deltaBrightness);
       currcolorDouble = Math.Min(255, 255 - 185 - deltaBrightness);
 
@@ -61,8 +61,8 @@ namespace torneTec.Visualization.Instruments.XChart
         skipRow = 0;
       }
 
-      // Lower gradient starts at tenPercentHeight, so it meets the upper gradient without a gap.
-      for (int yi = tenPercentHeight; yi <= height - 3 - skipRow; yi++)
+      // Lower gradient starts at middleRow, so it meets the upper gradient without a gap.
+      for (int yi = middleRow; yi <= height - 3 - skipRow; yi++)
       {
         DXPrimitiveDrawing.DrawLine(device, 2, yi, width - 3, yi, Color.FromArgb(transparency, (int)currcolorDouble, (int)currcolorDouble, (int)currcolorDouble));
         currcolorDouble -= step;
